@@ -1,0 +1,1124 @@
+using OOFindReplace.DocumentProcessing.Models;
+using OOFindReplace.DocumentProcessing.Services;
+using ICSharpCode.SharpZipLib.Zip;
+using System.Text.Json;
+using System.Xml;
+
+namespace OOFindReplace.DocumentProcessing.Base;
+
+public abstract class OODocumentProcessor : IDocumentProcessor, IDisposable
+{
+    protected static int PARAGRAPH_CHUNK_SIZE = 50;
+    
+    protected static bool TextAndFormattingDebug = false;
+    protected static bool ImageProcessingDebug = false;
+    protected static bool SaveDebugXmlOutput = false;
+
+    protected readonly string SourcePath;
+    protected readonly string OutputPath;
+    protected readonly bool OverwriteOriginal;
+    protected readonly IProgress<ProcessingProgress>? Progress;
+    protected readonly ILoggingService LoggingService;
+    protected readonly string TempDirectory;
+    protected readonly string BackupDirectory;
+    protected readonly List<string> ProcessingErrors;
+    protected readonly Dictionary<string, int> RunCounters;
+
+    protected ProcessingProgress CurrentProgress;
+    protected XmlDocument? _xmlDocument;
+    protected ZipFile? _zipFile;
+    protected int _changesMade = 0;
+    public int ChangesMade => _changesMade;
+
+    public static async Task LoadDebugSettingsAsync()
+    {
+        try
+        {
+            var settingsService = new AppSettingsService();
+            var settings = await settingsService.LoadAsync();
+
+            TextAndFormattingDebug = settings.DebugTextAndFormatting;
+            ImageProcessingDebug = settings.DebugImageProcessing;
+            SaveDebugXmlOutput = settings.DebugSaveXmlOutput;
+
+                System.Diagnostics.Debug.WriteLine($"Debug settings loaded: TextAndFormatting={TextAndFormattingDebug}, ImageProcessing={ImageProcessingDebug}, SaveXmlOutput={SaveDebugXmlOutput}");
+            }
+        catch (Exception ex)
+        {
+            System.Diagnostics.Debug.WriteLine("Failed to load debug settings: " + ex.Message);
+        }
+    }
+
+    public static void LoadDebugSettings()
+    {
+        try
+        {
+            var settings = Task.Run(async () =>
+            {
+                var settingsService = new AppSettingsService();
+                return await settingsService.LoadAsync();
+            }).GetAwaiter().GetResult();
+
+            TextAndFormattingDebug = settings.DebugTextAndFormatting;
+            ImageProcessingDebug = settings.DebugImageProcessing;
+            SaveDebugXmlOutput = settings.DebugSaveXmlOutput;
+        }
+        catch (Exception ex)
+        {
+            System.Diagnostics.Debug.WriteLine("Failed to load debug settings synchronously: " + ex.Message);
+        }
+    }
+
+    protected OODocumentProcessor(
+        string sourcePath,
+        string outputPath,
+        bool overwriteOriginal,
+        string tempDirectory,
+        string backupDirectory,
+        IProgress<ProcessingProgress>? progress,
+        ILoggingService loggingService)
+    {
+        SourcePath = sourcePath;
+        OutputPath = outputPath;
+        OverwriteOriginal = overwriteOriginal;
+        TempDirectory = tempDirectory;
+        BackupDirectory = backupDirectory;
+        Progress = progress;
+        LoggingService = loggingService;
+
+        var timestamp = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss_fff");
+        var guid = Path.GetRandomFileName().Replace(".", "");
+        TempDirectory = Path.Combine(Path.GetTempPath(), "OOFindReplace", "temp", $"{timestamp}_{guid}");
+        BackupDirectory = Path.Combine(Path.GetTempPath(), "OOFindReplace", "backup", $"{timestamp}_{guid}");
+
+        if (Directory.Exists(TempDirectory))
+            Directory.Delete(TempDirectory, true);
+        if (Directory.Exists(BackupDirectory))
+            Directory.Delete(BackupDirectory, true);
+
+        Directory.CreateDirectory(TempDirectory);
+        Directory.CreateDirectory(BackupDirectory);
+
+        ProcessingErrors = [];
+        RunCounters = [];
+        CurrentProgress = new ProcessingProgress();
+        _changesMade = 0;
+
+        LoadDebugSettings();
+    }
+
+    public async Task ProcessDocument()
+    {
+        LogTextAndFormattingDebug("DEBUG: ProcessDocument started");
+        LogTextAndFormattingDebug($"DEBUG: SourcePath: {SourcePath}");
+        LogTextAndFormattingDebug($"DEBUG: OutputPath: {OutputPath}");
+        LogTextAndFormattingDebug($"DEBUG: OverwriteOriginal: {OverwriteOriginal}");
+        LogTextAndFormattingDebug($"DEBUG: TempDirectory: {TempDirectory}");
+        LogTextAndFormattingDebug($"DEBUG: BackupDirectory: {BackupDirectory}");
+        
+        try
+        {
+            LogTextAndFormattingDebug("DEBUG: Creating backup...");
+            await CreateBackup();
+            LogTextAndFormattingDebug("DEBUG: Backup created successfully");
+            
+            LogTextAndFormattingDebug("DEBUG: Unzipping document...");
+            await UnzipDocument();
+            LogTextAndFormattingDebug("DEBUG: Document unzipped successfully");
+            
+            LogTextAndFormattingDebug("DEBUG: About to call ProcessXmlFiles...");
+            await ProcessXmlFiles();
+            LogTextAndFormattingDebug("DEBUG: ProcessXmlFiles completed successfully");
+            
+            LogTextAndFormattingDebug("DEBUG: About to call ValidateOutput...");
+            await ValidateOutput();
+            LogTextAndFormattingDebug("DEBUG: ValidateOutput completed successfully");
+            
+            LogTextAndFormattingDebug("DEBUG: About to call CreateFinalPackage...");
+            await CreateFinalPackage();
+            LogTextAndFormattingDebug("DEBUG: CreateFinalPackage completed successfully");
+        }
+        catch (Exception ex)
+        {
+            LogTextAndFormattingDebug($"DEBUG: Exception in ProcessDocument: {ex.GetType().Name} - {ex.Message}");
+            LogTextAndFormattingDebug($"DEBUG: Exception stack trace: {ex.StackTrace}");
+            
+            ProcessingErrors.Add($"Processing failed: {ex.GetType().Name} - {ex.Message}");
+            await LogProcessingStatus($"Processing failed: {ex.GetType().Name} - {ex.Message}");
+            
+            if (ex.InnerException != null)
+            {
+                LogTextAndFormattingDebug($"DEBUG: Inner exception: {ex.InnerException.GetType().Name} - {ex.InnerException.Message}");
+                LogTextAndFormattingDebug($"DEBUG: Inner exception stack trace: {ex.InnerException.StackTrace}");
+                ProcessingErrors.Add($"Inner error: {ex.InnerException.Message}");
+                await LogProcessingStatus($"Inner error: {ex.InnerException.Message}");
+            }
+            throw;
+        }
+        finally
+        {
+            LogTextAndFormattingDebug("DEBUG: Cleaning up temp files...");
+            CleanupTempFiles();
+            LogTextAndFormattingDebug("DEBUG: ProcessDocument completed");
+        }
+    }
+
+    protected abstract Task ProcessXmlFiles();
+    protected abstract Task ValidateOutput();
+
+    public virtual async Task<List<ExtractedImage>> ExtractImages()
+    {
+        var images = new List<ExtractedImage>();
+        try
+        {
+            LogImageProcessingDebug("DEBUG: ExtractImages started");
+            await UnzipDocument();
+            images = await ExtractImagesFromDocument();
+            LogImageProcessingDebug($"DEBUG: ExtractImages completed, found {images.Count} images");
+        }
+        catch (Exception ex)
+        {
+            LogImageProcessingDebug($"DEBUG: Exception in ExtractImages: {ex.Message}");
+            ProcessingErrors.Add($"Image extraction failed: {ex.Message}");
+        }
+        finally
+        {
+            CleanupTempFiles();
+        }
+        return images;
+    }
+
+    protected virtual async Task<List<ExtractedImage>> ExtractImagesFromDocument()
+    {
+        var images = new List<ExtractedImage>();
+        try
+        {
+            LogImageProcessingDebug($"DEBUG: Looking for images in temp directory: {TempDirectory}");
+            
+            var directories = Directory.GetDirectories(TempDirectory);
+            LogImageProcessingDebug($"DEBUG: Found directories: {string.Join(", ", directories.Select(Path.GetFileName))}");
+            
+            var picturesPath = Path.Combine(TempDirectory, "Pictures");
+            LogImageProcessingDebug($"DEBUG: Looking for Pictures folder at: {picturesPath}");
+            
+            if (Directory.Exists(picturesPath))
+            {
+                LogImageProcessingDebug("DEBUG: Pictures folder exists");
+                var imageFiles = Directory.GetFiles(picturesPath, "*.*", SearchOption.AllDirectories);
+                LogImageProcessingDebug($"DEBUG: Found {imageFiles.Length} files in Pictures folder");
+                
+                foreach (var file in imageFiles)
+                {
+                    var fileName = Path.GetFileName(file);
+                    var extension = Path.GetExtension(file).TrimStart('.').ToLowerInvariant();
+                    LogImageProcessingDebug($"DEBUG: Found file in Pictures: {fileName} (extension: {extension})");
+                }
+                
+                foreach (var imageFile in imageFiles)
+                {
+                    try
+                    {
+                        LogImageProcessingDebug($"DEBUG: Processing image file: {imageFile}");
+                        var imageData = await File.ReadAllBytesAsync(imageFile);
+                        var fileName = Path.GetFileName(imageFile);
+                        var extension = Path.GetExtension(imageFile).TrimStart('.').ToLowerInvariant();
+                        
+                        LogImageProcessingDebug($"DEBUG: Image {fileName} has {imageData.Length} bytes");
+                        
+                        int width = 0, height = 0;
+                        try
+                        {
+                            LogImageProcessingDebug($"DEBUG: Attempting to extract dimensions for {fileName} (extension: {extension}, data length: {imageData.Length})");
+                            var dimensions = GetImageDimensions(imageData, extension);
+                            width = dimensions.Width;
+                            height = dimensions.Height;
+                            LogImageProcessingDebug($"DEBUG: Image {fileName} dimensions: {width}x{height}");
+                            
+                            if (imageData.Length >= 4)
+                            {
+                                var headerHex = BitConverter.ToString(imageData.Take(8).ToArray()).Replace("-", " ");
+                                LogImageProcessingDebug($"DEBUG: Image {fileName} header bytes: {headerHex}");
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogImageProcessingDebug($"DEBUG: Could not extract dimensions for {fileName}: {ex.Message}");
+                            LogImageProcessingDebug($"DEBUG: Stack trace: {ex.StackTrace}");
+                        }
+                        
+                        var image = new ExtractedImage
+                        {
+                            FileName = fileName,
+                            Extension = extension,
+                            ImageData = imageData,
+                            Width = width,
+                            Height = height,
+                            MimeType = GetMimeType(extension),
+                            XPath = $"Pictures/{fileName}"
+                        };
+                        
+                        images.Add(image);
+                        LogImageProcessingDebug($"DEBUG: Added image {fileName} to collection");
+                    }
+                    catch (Exception ex)
+                    {
+                        LogImageProcessingDebug($"DEBUG: Error processing image file {imageFile}: {ex.Message}");
+                    }
+                }
+            }
+            else
+            {
+                LogImageProcessingDebug("DEBUG: Pictures folder does not exist");
+            }
+            
+            var commonImageDirs = new[] { "media", "Media", "images", "Images", "graphics", "Graphics" };
+            foreach (var dirName in commonImageDirs)
+            {
+                var dirPath = Path.Combine(TempDirectory, dirName);
+                if (Directory.Exists(dirPath))
+                {
+                    LogImageProcessingDebug($"DEBUG: Found alternative image directory: {dirName}");
+                    var imageFiles = Directory.GetFiles(dirPath, "*.*", SearchOption.AllDirectories);
+                    LogImageProcessingDebug($"DEBUG: Found {imageFiles.Length} files in {dirName} folder");
+                    
+                    foreach (var file in imageFiles)
+                    {
+                        var fileName = Path.GetFileName(file);
+                        var extension = Path.GetExtension(file).TrimStart('.').ToLowerInvariant();
+                        LogImageProcessingDebug($"DEBUG: Found file in {dirName}: {fileName} (extension: {extension})");
+                    }
+                    
+                    foreach (var imageFile in imageFiles)
+                    {
+                        try
+                        {
+                            var imageData = await File.ReadAllBytesAsync(imageFile);
+                            var fileName = Path.GetFileName(imageFile);
+                            var extension = Path.GetExtension(imageFile).TrimStart('.').ToLowerInvariant();
+                            
+                            var imageExtensions = new[] { "png", "jpg", "jpeg", "gif", "bmp", "tiff", "tif", "svg", "webp" };
+                            LogImageProcessingDebug($"DEBUG: Checking file {fileName} with extension '{extension}' against image extensions");
+                            if (imageExtensions.Contains(extension))
+                            {
+                                LogImageProcessingDebug($"DEBUG: Processing image file: {imageFile}");
+                                int width = 0, height = 0;
+                                try
+                                {
+                                    var dimensions = GetImageDimensions(imageData, extension);
+                                    width = dimensions.Width;
+                                    height = dimensions.Height;
+                                    LogImageProcessingDebug($"DEBUG: Image {fileName} dimensions: {width}x{height}");
+                                }
+                                catch (Exception ex)
+                                {
+                                    LogImageProcessingDebug($"DEBUG: Could not extract dimensions for {fileName}: {ex.Message}");
+                                }
+                                
+                                var image = new ExtractedImage
+                                {
+                                    FileName = fileName,
+                                    Extension = extension,
+                                    ImageData = imageData,
+                                    Width = width,
+                                    Height = height,
+                                    MimeType = GetMimeType(extension),
+                                    XPath = $"{dirName}/{fileName}"
+                                };
+                                
+                                images.Add(image);
+                                LogImageProcessingDebug($"DEBUG: Added image {fileName} from {dirName} to collection");
+                            }
+                            else
+                            {
+                                LogImageProcessingDebug($"DEBUG: Skipping non-image file: {fileName} (extension: {extension})");
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogImageProcessingDebug($"DEBUG: Error processing image file {imageFile}: {ex.Message}");
+                        }
+                    }
+                }
+            }
+            
+            await ExtractEmbeddedImages(images);
+            
+            LogImageProcessingDebug($"DEBUG: Total images extracted: {images.Count}");
+        }
+        catch (Exception ex)
+        {
+            LogImageProcessingDebug($"DEBUG: Error in ExtractImagesFromDocument: {ex.Message}");
+        }
+        return images;
+    }
+
+    protected virtual async Task ExtractEmbeddedImages(List<ExtractedImage> images)
+    {
+        await ExtractImagesFromManifest(images);
+        await ExtractImagesFromContent(images);
+    }
+
+    protected virtual async Task ExtractImagesFromManifest(List<ExtractedImage> images)
+    {
+        try
+        {
+            var manifestPath = Path.Combine(TempDirectory, "META-INF", "manifest.xml");
+            LogImageProcessingDebug($"DEBUG: Looking for manifest.xml at: {manifestPath}");
+            
+            if (File.Exists(manifestPath))
+            {
+                LogImageProcessingDebug("DEBUG: Found manifest.xml");
+                var manifestDoc = new System.Xml.XmlDocument();
+                manifestDoc.Load(manifestPath);
+                
+                var nsManager = new System.Xml.XmlNamespaceManager(manifestDoc.NameTable);
+                nsManager.AddNamespace("manifest", "urn:oasis:names:tc:opendocument:xmlns:manifest:1.0");
+                
+                var imageEntries = manifestDoc.SelectNodes("//manifest:file-entry[starts-with(@manifest:media-type, 'image/')]", nsManager);
+                LogImageProcessingDebug($"DEBUG: Found {imageEntries?.Count ?? 0} image entries in manifest");
+                
+                if (imageEntries != null)
+                {
+                    foreach (System.Xml.XmlNode entry in imageEntries)
+                    {
+                        try
+                        {
+                            var fullPath = entry.Attributes!["manifest:full-path"]?.Value;
+                            var mediaType = entry.Attributes!["manifest:media-type"]?.Value;
+                            
+                            if (!string.IsNullOrEmpty(fullPath))
+                            {
+                                if (fullPath.StartsWith("Thumbnails/", StringComparison.OrdinalIgnoreCase) || 
+                                    fullPath.StartsWith("thumbnails/", StringComparison.OrdinalIgnoreCase))
+                                {
+                                    LogImageProcessingDebug($"DEBUG: Skipping thumbnail image: {fullPath}");
+                                    continue;
+                                }
+                                
+                                LogImageProcessingDebug($"DEBUG: Processing manifest image: {fullPath} ({mediaType})");
+                                
+                                var imageFilePath = Path.Combine(TempDirectory, fullPath.Replace('/', Path.DirectorySeparatorChar));
+                                if (File.Exists(imageFilePath))
+                                {
+                                    var imageData = await File.ReadAllBytesAsync(imageFilePath);
+                                    var fileName = Path.GetFileName(fullPath);
+                                    var extension = Path.GetExtension(fileName).TrimStart('.').ToLowerInvariant();
+                                    
+                                    int width = 0, height = 0;
+                                    try
+                                    {
+                                        var dimensions = GetImageDimensions(imageData, extension);
+                                        width = dimensions.Width;
+                                        height = dimensions.Height;
+                                        LogImageProcessingDebug($"DEBUG: Image {fileName} dimensions: {width}x{height}");
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        LogImageProcessingDebug($"DEBUG: Could not extract dimensions for {fileName}: {ex.Message}");
+                                    }
+                                    
+                                    var image = new ExtractedImage
+                                    {
+                                        FileName = fileName,
+                                        Extension = extension,
+                                        ImageData = imageData,
+                                        Width = width,
+                                        Height = height,
+                                        MimeType = mediaType,
+                                        XPath = fullPath
+                                    };
+                                    
+                                    images.Add(image);
+                                    LogImageProcessingDebug($"DEBUG: Added image from manifest: {fileName}");
+                                }
+                                else
+                                {
+                                    LogImageProcessingDebug($"DEBUG: Image file not found: {imageFilePath}");
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogImageProcessingDebug($"DEBUG: Error processing manifest entry: {ex.Message}");
+                        }
+                    }
+                }
+            }
+            else
+            {
+                LogImageProcessingDebug("DEBUG: manifest.xml not found");
+            }
+        }
+        catch (Exception ex)
+        {
+            LogImageProcessingDebug($"DEBUG: Error extracting images from manifest: {ex.Message}");
+        }
+    }
+
+    protected virtual async Task ExtractImagesFromContent(List<ExtractedImage> images)
+    {
+        try
+        {
+            var contentPath = Path.Combine(TempDirectory, "content.xml");
+            LogImageProcessingDebug($"DEBUG: Looking for content.xml at: {contentPath}");
+            
+            if (File.Exists(contentPath))
+            {
+                LogImageProcessingDebug("DEBUG: Found content.xml");
+                var contentDoc = new System.Xml.XmlDocument();
+                contentDoc.Load(contentPath);
+                
+                var nsManager = new System.Xml.XmlNamespaceManager(contentDoc.NameTable);
+                nsManager.AddNamespace("draw", "urn:oasis:names:tc:opendocument:xmlns:drawing:1.0");
+                nsManager.AddNamespace("xlink", "http://www.w3.org/1999/xlink");
+                
+                var imageElements = contentDoc.SelectNodes("//draw:image", nsManager);
+                LogImageProcessingDebug($"DEBUG: Found {imageElements?.Count ?? 0} draw:image elements in content.xml");
+                
+                if (imageElements != null)
+                {
+                    foreach (System.Xml.XmlNode imageElement in imageElements)
+                    {
+                        try
+                        {
+                            var href = imageElement.Attributes!["xlink:href"]?.Value;
+                            if (!string.IsNullOrEmpty(href))
+                            {
+                                if (href.StartsWith("Thumbnails/", StringComparison.OrdinalIgnoreCase) || 
+                                    href.StartsWith("thumbnails/", StringComparison.OrdinalIgnoreCase) ||
+                                    href.StartsWith("./Thumbnails/", StringComparison.OrdinalIgnoreCase) ||
+                                    href.StartsWith("./thumbnails/", StringComparison.OrdinalIgnoreCase))
+                                {
+                                    LogImageProcessingDebug($"DEBUG: Skipping thumbnail image from content: {href}");
+                                    continue;
+                                }
+                                
+                                LogImageProcessingDebug($"DEBUG: Processing content image reference: {href}");
+                                
+                                string imagePath;
+                                if (href.StartsWith("./"))
+                                {
+                                    imagePath = Path.Combine(TempDirectory, href.Substring(2).Replace('/', Path.DirectorySeparatorChar));
+                                }
+                                else
+                                {
+                                    imagePath = Path.Combine(TempDirectory, href.Replace('/', Path.DirectorySeparatorChar));
+                                }
+                                
+                                if (File.Exists(imagePath))
+                                {
+                                    var imageData = await File.ReadAllBytesAsync(imagePath);
+                                    var fileName = Path.GetFileName(href);
+                                    var extension = Path.GetExtension(fileName).TrimStart('.').ToLowerInvariant();
+                                    
+                                    if (!images.Any(img => img.FileName == fileName))
+                                    {
+                                        int width = 0, height = 0;
+                                        try
+                                        {
+                                            var dimensions = GetImageDimensions(imageData, extension);
+                                            width = dimensions.Width;
+                                            height = dimensions.Height;
+                                            LogImageProcessingDebug($"DEBUG: Image {fileName} dimensions: {width}x{height}");
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            LogImageProcessingDebug($"DEBUG: Could not extract dimensions for {fileName}: {ex.Message}");
+                                        }
+                                        
+                                        var image = new ExtractedImage
+                                        {
+                                            FileName = fileName,
+                                            Extension = extension,
+                                            ImageData = imageData,
+                                            Width = width,
+                                            Height = height,
+                                            MimeType = GetMimeType(extension),
+                                            XPath = href
+                                        };
+                                        
+                                        images.Add(image);
+                                        LogImageProcessingDebug($"DEBUG: Added image from content: {fileName}");
+                                    }
+                                }
+                                else
+                                {
+                                    LogImageProcessingDebug($"DEBUG: Referenced image file not found: {imagePath}");
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LogImageProcessingDebug($"DEBUG: Error processing content image element: {ex.Message}");
+                        }
+                    }
+                }
+            }
+            else
+            {
+                LogImageProcessingDebug("DEBUG: content.xml not found");
+            }
+        }
+        catch (Exception ex)
+        {
+            LogImageProcessingDebug($"DEBUG: Error extracting images from content: {ex.Message}");
+        }
+    }
+
+    protected virtual string GetMimeType(string extension)
+    {
+        return extension.ToLowerInvariant() switch
+        {
+            "png" => "image/png",
+            "jpg" => "image/jpeg",
+            "jpeg" => "image/jpeg",
+            "gif" => "image/gif",
+            "bmp" => "image/bmp",
+            "tiff" => "image/tiff",
+            "tif" => "image/tiff",
+            "svg" => "image/svg+xml",
+            "webp" => "image/webp",
+            _ => "application/octet-stream"
+        };
+    }
+
+    protected async Task CreateBackup()
+    {
+        LogTextAndFormattingDebug("DEBUG: Skipping legacy .bak backup (handled by centralized run backup)");
+        await Task.CompletedTask;
+    }
+
+    protected async Task SaveContentXml(string contentXmlPath)
+    {
+        try
+        {
+            int maxRetries = 3;
+            int retryDelay = 1000;
+
+            for (int i = 0; i < maxRetries; i++)
+            {
+                try
+                {
+                    using var stream = new FileStream(
+                        contentXmlPath,
+                        FileMode.Create,
+                        FileAccess.Write,
+                        FileShare.None);
+                    using var writer = new StreamWriter(stream);
+                    _xmlDocument!.Save(writer);
+                    break;
+                }
+                catch (IOException) when (i < maxRetries - 1)
+                {
+                    await Task.Delay(retryDelay);
+                    retryDelay *= 2;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            _ = LogProcessingStatus($"Error saving content.xml: {ex.Message}");
+            throw;
+        }
+    }
+
+    protected async Task SaveDocument()
+    {
+        try
+        {
+            int maxRetries = 3;
+            int retryDelay = 1000;
+
+            for (int i = 0; i < maxRetries; i++)
+            {
+                try
+                {
+                    using var fs = new FileStream(SourcePath, FileMode.Create,
+                        FileAccess.Write, FileShare.None);
+                    _zipFile!.BeginUpdate();
+                    _zipFile.CommitUpdate();
+                    _zipFile.Close();
+                    break;
+                }
+                catch (IOException) when (i < maxRetries - 1)
+                {
+                    await Task.Delay(retryDelay);
+                    retryDelay *= 2;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            _ = LogProcessingStatus($"Error saving document: {ex.Message}");
+            throw;
+        }
+    }
+
+    protected async Task UnzipDocument()
+    {
+        LogTextAndFormattingDebug("DEBUG: UnzipDocument started");
+        try
+        {
+            LogTextAndFormattingDebug($"DEBUG: Opening source file: {SourcePath}");
+            using var sourceStream = new FileStream(SourcePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            using var zipStream = new ZipInputStream(sourceStream);
+            LogTextAndFormattingDebug("DEBUG: ZipInputStream created successfully");
+
+            ZipEntry entry;
+            int entryCount = 0;
+            while ((entry = zipStream.GetNextEntry()) != null)
+            {
+                entryCount++;
+                LogTextAndFormattingDebug($"DEBUG: Processing zip entry {entryCount}: {entry.Name}");
+                string filePath = Path.Combine(TempDirectory, entry.Name);
+                string? directoryPath = Path.GetDirectoryName(filePath);
+                if (!string.IsNullOrEmpty(directoryPath))
+                {
+                    Directory.CreateDirectory(directoryPath);
+                }
+
+                if (!entry.IsDirectory)
+                {
+                    int retries = 3;
+                    while (retries > 0)
+                    {
+                        try
+                        {
+                            using var outputStream = new FileStream(filePath, FileMode.Create,
+                                FileAccess.Write, FileShare.None);
+                            await zipStream.CopyToAsync(outputStream);
+                            LogTextAndFormattingDebug($"DEBUG: Successfully extracted: {entry.Name}");
+                            break;
+                        }
+                        catch (IOException) when (retries > 1)
+                        {
+                            retries--;
+                            LogTextAndFormattingDebug($"DEBUG: Retry {4 - retries} for {entry.Name}");
+                            await Task.Delay(100 * (4 - retries));
+                        }
+                    }
+                    if (retries == 0)
+                    {
+                        throw new IOException($"Failed to create file after multiple attempts: {filePath}");
+                    }
+                }
+            }
+            LogTextAndFormattingDebug($"DEBUG: Total entries processed: {entryCount}");
+            await LogProcessingStatus($"Unzipped document to {TempDirectory}");
+            LogTextAndFormattingDebug("DEBUG: UnzipDocument completed successfully");
+        }
+        catch (Exception ex)
+        {
+            LogTextAndFormattingDebug($"DEBUG: Exception in UnzipDocument: {ex.GetType().Name} - {ex.Message}");
+            await LogProcessingStatus($"Error unzipping document: {ex.Message}");
+            throw;
+        }
+    }
+
+    protected async Task LogProcessingStatus(string status)
+    {
+        if (status.StartsWith("Error", StringComparison.OrdinalIgnoreCase))
+        {
+            await LoggingService.LogProcessedFileAsync(SourcePath, 0, status);
+        }
+        else
+        {
+            System.Diagnostics.Debug.WriteLine($"[{Path.GetFileName(SourcePath)}] {status}");
+        }
+    }
+
+    protected void LogDebugInfo(string message)
+    {
+        System.Diagnostics.Debug.WriteLine($"[DEBUG - {Path.GetFileName(SourcePath)}] {message}");
+    }
+
+    protected void LogTextAndFormattingDebug(string message)
+    {
+        if (TextAndFormattingDebug)
+            System.Diagnostics.Debug.WriteLine(message);
+    }
+
+    protected void LogImageProcessingDebug(string message)
+    {
+        if (ImageProcessingDebug)
+            System.Diagnostics.Debug.WriteLine(message);
+    }
+
+    protected void LogTextAndFormattingConsole(string message)
+    {
+        if (TextAndFormattingDebug)
+            Console.WriteLine(message);
+    }
+
+    protected int GetNextRunId(string xmlFilePath)
+    {
+        if (!RunCounters.ContainsKey(xmlFilePath))
+        {
+            RunCounters[xmlFilePath] = 0;
+        }
+        return ++RunCounters[xmlFilePath];
+    }
+
+    protected async Task CreateFinalPackage()
+    {
+        try
+        {
+            var finalPath = OverwriteOriginal ? SourcePath : OutputPath;
+            var outputDir = Path.GetDirectoryName(finalPath);
+            if (!string.IsNullOrEmpty(outputDir))
+            {
+                Directory.CreateDirectory(outputDir);
+            }
+
+            var tempZipPath = Path.Combine(Path.GetDirectoryName(finalPath)!, "temp_" + Path.GetFileName(finalPath));
+
+            try
+            {
+                using (var zipFile = ZipFile.Create(tempZipPath))
+                {
+                    zipFile.BeginUpdate();
+                    var files = Directory.GetFiles(TempDirectory, "*.*", SearchOption.AllDirectories);
+                    foreach (var file in files)
+                    {
+                        var relativePath = Path.GetRelativePath(TempDirectory, file);
+                        int retries = 3;
+                        while (retries > 0)
+                        {
+                            try
+                            {
+                                zipFile.Add(file, relativePath);
+                                break;
+                            }
+                            catch (IOException) when (retries > 1)
+                            {
+                                retries--;
+                                await Task.Delay(100 * (4 - retries));
+                            }
+                        }
+                        if (retries == 0)
+                        {
+                            throw new IOException($"Failed to add file to zip after multiple attempts: {file}");
+                        }
+                    }
+                    zipFile.CommitUpdate();
+                }
+
+                await CopyToFinalLocationWithRetry(tempZipPath, finalPath);
+
+                if (SaveDebugXmlOutput)
+                {
+                    try
+                    {
+                        var outDir = Path.GetDirectoryName(finalPath);
+                        if (!string.IsNullOrEmpty(outDir))
+                        {
+                            var baseName = Path.GetFileNameWithoutExtension(finalPath);
+                            var contentXml = Path.Combine(TempDirectory, "content.xml");
+                            var stylesXml = Path.Combine(TempDirectory, "styles.xml");
+
+                            var debugContent = Path.Combine(outDir, baseName + ".xml");
+                            var debugStyles = Path.Combine(outDir, baseName + ".styles.xml");
+
+                            if (File.Exists(contentXml))
+                            {
+                                File.Copy(contentXml, debugContent, overwrite: true);
+                                System.Diagnostics.Debug.WriteLine($"Debug XML saved: {debugContent}");
+                            }
+
+                            if (File.Exists(stylesXml))
+                            {
+                                File.Copy(stylesXml, debugStyles, overwrite: true);
+                                System.Diagnostics.Debug.WriteLine($"Debug styles XML saved: {debugStyles}");
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Debug.WriteLine($"Failed to save debug XML: {ex.Message}");
+                    }
+                }
+            }
+            finally
+            {
+                if (File.Exists(tempZipPath))
+                {
+                    try
+                    {
+                        File.Delete(tempZipPath);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+
+            await LogProcessingStatus($"Created final package at {finalPath}");
+        }
+        catch (Exception ex)
+        {
+            await LogProcessingStatus($"Error creating final package: {ex.Message}");
+            throw;
+        }
+    }
+
+    private async Task CopyToFinalLocationWithRetry(string tempZipPath, string finalPath)
+    {
+        var tempFinalPath = Path.Combine(Path.GetDirectoryName(finalPath) ?? Path.GetTempPath(), 
+            "temp_final_" + Path.GetRandomFileName() + "_" + Path.GetFileName(finalPath));
+        
+        try
+        {
+            int maxRetries = 5;
+            int delayMs = 200;
+            
+            for (int attempt = 1; attempt <= maxRetries; attempt++)
+            {
+                try
+                {
+                    using (var sourceStream = new FileStream(tempZipPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    using (var destStream = new FileStream(tempFinalPath, FileMode.Create, FileAccess.Write, FileShare.None))
+                    {
+                        await sourceStream.CopyToAsync(destStream);
+                    }
+                    
+                    if (File.Exists(finalPath))
+                    {
+                        int deleteRetries = 3;
+                        while (deleteRetries > 0)
+                        {
+                            try
+                            {
+                                File.Delete(finalPath);
+                                break;
+                            }
+                            catch (IOException) when (deleteRetries > 1)
+                            {
+                                deleteRetries--;
+                                await Task.Delay(100 * (4 - deleteRetries));
+                            }
+                        }
+                        if (deleteRetries == 0)
+                        {
+                            throw new IOException($"Cannot delete existing file: {finalPath}. It may be open in another application.");
+                        }
+                    }
+                    
+                    int moveRetries = 3;
+                    while (moveRetries > 0)
+                    {
+                        try
+                        {
+                            File.Move(tempFinalPath, finalPath, true);
+                            break;
+                        }
+                        catch (IOException) when (moveRetries > 1)
+                        {
+                            moveRetries--;
+                            await Task.Delay(100 * (4 - moveRetries));
+                        }
+                    }
+                    if (moveRetries == 0)
+                    {
+                        throw new IOException($"Failed to move file to final location after multiple attempts: {finalPath}");
+                    }
+                    
+                    return;
+                }
+                catch (IOException ex) when (attempt < maxRetries && !ex.Message.Contains("unavailable for writing"))
+                {
+                    int delay = delayMs * attempt;
+                    await LogProcessingStatus($"File access conflict on attempt {attempt}/{maxRetries}, retrying in {delay}ms...");
+                    await Task.Delay(delay);
+                }
+                catch (IOException ex) when (ex.Message.Contains("unavailable for writing"))
+                {
+                    throw;
+                }
+            }
+            
+            throw new IOException($"Failed to write output file after {maxRetries} attempts. " +
+                $"The file '{finalPath}' may be open in another application. " +
+                $"Processing abandoned - no changes were made to the original document.");
+        }
+        finally
+        {
+            if (File.Exists(tempFinalPath))
+            {
+                try
+                {
+                    File.Delete(tempFinalPath);
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+    }
+
+    private void CleanupTempFiles()
+    {
+        try
+        {
+            if (Directory.Exists(TempDirectory))
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Directory.Delete(TempDirectory, true);
+            }
+            if (Directory.Exists(BackupDirectory))
+            {
+                Directory.Delete(BackupDirectory, true);
+            }
+        }
+        catch (Exception ex)
+        {
+            System.Diagnostics.Debug.WriteLine($"Error during cleanup: {ex.Message}");
+        }
+    }
+
+    public string[] GetProcessingErrors()
+    {
+        return ProcessingErrors.ToArray();
+    }
+
+    private (int Width, int Height) GetImageDimensions(byte[] imageData, string extension)
+    {
+        LogImageProcessingDebug($"DEBUG: GetImageDimensions called with extension '{extension}', data length: {imageData?.Length ?? 0}");
+        
+        if (imageData == null || imageData.Length < 16)
+        {
+            LogImageProcessingDebug("DEBUG: GetImageDimensions returning (0, 0) - data null or too short");
+            return (0, 0);
+        }
+
+        try
+        {
+            var normalizedExtension = extension.ToLowerInvariant();
+            LogImageProcessingDebug($"DEBUG: Processing normalized extension '{normalizedExtension}'");
+            
+            switch (normalizedExtension)
+            {
+                case "png":
+                    LogImageProcessingDebug("DEBUG: Attempting PNG dimension extraction");
+                    return ReadPngDimensions(imageData);
+                case "jpg":
+                case "jpeg":
+                    LogImageProcessingDebug("DEBUG: Attempting JPEG dimension extraction");
+                    return ReadJpegDimensions(imageData);
+                case "gif":
+                    LogImageProcessingDebug("DEBUG: Attempting GIF dimension extraction");
+                    return ReadGifDimensions(imageData);
+                case "bmp":
+                    LogImageProcessingDebug("DEBUG: Attempting BMP dimension extraction");
+                    return ReadBmpDimensions(imageData);
+                default:
+                    LogImageProcessingDebug($"DEBUG: Unknown extension '{normalizedExtension}', trying format detection");
+                    return DetectAndReadDimensions(imageData);
+            }
+        }
+        catch (Exception ex)
+        {
+            LogImageProcessingDebug($"DEBUG: Error reading image dimensions: {ex.Message}");
+            return (0, 0);
+        }
+    }
+
+    private (int Width, int Height) ReadPngDimensions(byte[] data)
+    {
+        LogImageProcessingDebug($"DEBUG: ReadPngDimensions - data length: {data.Length}");
+        if (data.Length < 24 || data[0] != 0x89 || data[1] != 0x50 || data[2] != 0x4E || data[3] != 0x47)
+        {
+            LogImageProcessingDebug("DEBUG: ReadPngDimensions - invalid PNG signature or insufficient data");
+            return (0, 0);
+        }
+        var width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+        var height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
+        LogImageProcessingDebug($"DEBUG: ReadPngDimensions - extracted dimensions: {width}x{height}");
+        return (width, height);
+    }
+
+    private (int Width, int Height) ReadJpegDimensions(byte[] data)
+    {
+        LogImageProcessingDebug($"DEBUG: ReadJpegDimensions - data length: {data.Length}");
+        if (data.Length < 4 || data[0] != 0xFF || data[1] != 0xD8)
+        {
+            LogImageProcessingDebug("DEBUG: ReadJpegDimensions - invalid JPEG signature or insufficient data");
+            return (0, 0);
+        }
+
+        LogImageProcessingDebug("DEBUG: ReadJpegDimensions - valid JPEG signature found");
+        int offset = 2;
+        while (offset < data.Length - 4)
+        {
+            if (data[offset] == 0xFF)
+            {
+                var marker = data[offset + 1];
+                LogImageProcessingDebug($"DEBUG: ReadJpegDimensions - found marker: 0x{marker:X2} at offset {offset}");
+                
+                if (marker >= 0xC0 && marker <= 0xC3 || marker >= 0xC5 && marker <= 0xC7 || marker >= 0xC9 && marker <= 0xCB || marker >= 0xCD && marker <= 0xCF)
+                {
+                    if (offset + 9 < data.Length)
+                    {
+                        var height = (data[offset + 5] << 8) | data[offset + 6];
+                        var width = (data[offset + 7] << 8) | data[offset + 8];
+                        LogImageProcessingDebug($"DEBUG: ReadJpegDimensions - extracted dimensions: {width}x{height} from marker 0x{marker:X2}");
+                        return (width, height);
+                    }
+                }
+
+                var segmentLength = (data[offset + 2] << 8) | data[offset + 3];
+                LogImageProcessingDebug($"DEBUG: ReadJpegDimensions - skipping segment of length {segmentLength}");
+                offset += segmentLength + 2;
+            }
+            else
+            {
+                offset++;
+            }
+        }
+        LogImageProcessingDebug("DEBUG: ReadJpegDimensions - no valid SOF marker found");
+        return (0, 0);
+    }
+
+    private (int Width, int Height) ReadGifDimensions(byte[] data)
+    {
+        if (data.Length < 10 || data[0] != 0x47 || data[1] != 0x49 || data[2] != 0x46)
+            return (0, 0);
+        var width = data[6] | (data[7] << 8);
+        var height = data[8] | (data[9] << 8);
+        return (width, height);
+    }
+
+    private (int Width, int Height) ReadBmpDimensions(byte[] data)
+    {
+        if (data.Length < 26 || data[0] != 0x42 || data[1] != 0x4D)
+            return (0, 0);
+        var width = data[18] | (data[19] << 8) | (data[20] << 16) | (data[21] << 24);
+        var height = data[22] | (data[23] << 8) | (data[24] << 16) | (data[25] << 24);
+        return (width, Math.Abs(height));
+    }
+
+    private (int Width, int Height) DetectAndReadDimensions(byte[] data)
+    {
+        if (data.Length < 16)
+            return (0, 0);
+
+        if (data[0] == 0x89 && data[1] == 0x50 && data[2] == 0x4E && data[3] == 0x47)
+            return ReadPngDimensions(data);
+
+        if (data[0] == 0xFF && data[1] == 0xD8)
+            return ReadJpegDimensions(data);
+            
+        if (data[0] == 0x47 && data[1] == 0x49 && data[2] == 0x46)
+            return ReadGifDimensions(data);
+            
+        if (data[0] == 0x42 && data[1] == 0x4D)
+            return ReadBmpDimensions(data);
+
+        return (0, 0);
+    }
+
+    public void Dispose()
+    {
+        CleanupTempFiles();
+    }
+}

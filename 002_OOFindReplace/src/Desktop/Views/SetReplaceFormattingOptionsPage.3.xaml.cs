@@ -1,0 +1,22 @@
+using OOFindReplace.Desktop.Enums;
+using OOFindReplace.Desktop.ViewModels;
+#if WINDOWS
+using Microsoft.UI;
+using Microsoft.UI.Xaml.Data;
+#endif
+
+namespace OOFindReplace.Desktop.Views;
+
+public partial class SetReplaceFormattingOptionsPage : ContentPage
+{
+    /// <summary>
+    /// Handles the strikethrough checkbox checked event.
+    /// :ref:`req-replace-formatting-strikethrough-checkbox`.
+    /// </summary>
+    /// <param name="sender">The event sender.</param>
+    /// <param name="e">The event arguments.</param>
+    private void ReplaceStrikethroughCheckBox_CheckedChanged(object? sender, CheckedChangedEventArgs e)
+    {
+        ViewModel?.ParameterToEdit?.ReplaceStrikeThru = FormattingTriState.Set;
+    }
+}
