@@ -2,7 +2,6 @@ using System.Text.Json;
 using ExisOne.Client;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Storage;
-using OOFindReplace.Desktop.Constants;
 using OOFindReplace.Desktop.Services;
 using System.Security.Cryptography;
 using System.Text;
@@ -354,7 +353,7 @@ namespace OOFindReplace.Services
                 }
 
                 var hardwareId = GetHardwareId();
-                GetMessagingService()?.AddInfo($"Deactivating license for hardware: {hardwareId.Substring(0, 8)}...", "License");
+                GetMessagingService()?.AddInfo($"Deactivating license for hardware: {hardwareId[..Math.Min(8, hardwareId.Length)]}...", "License");
 
                 var result = await _client.DeactivateSmartAsync(licenseData.ActivationKey, hardwareId, ProductName);
 
@@ -546,16 +545,16 @@ namespace OOFindReplace.Services
         {
             try
             {
-                _messagingService?.AddInfo($"Sending support ticket: {subject}", "Support");
+                GetMessagingService()?.AddInfo($"Sending support ticket: {subject}", "Support");
 
                 await _client.SendSupportTicketAsync(ProductName, email, subject, message);
 
-                _messagingService?.AddInfo("Support ticket sent successfully", "Support");
+                GetMessagingService()?.AddInfo("Support ticket sent successfully", "Support");
                 return true;
             }
             catch (Exception ex)
             {
-                _messagingService?.AddError($"Failed to send support ticket: {ex.Message}", "Support");
+                GetMessagingService()?.AddError($"Failed to send support ticket: {ex.Message}", "Support");
                 return false;
             }
         }
@@ -788,7 +787,7 @@ namespace OOFindReplace.Services
             }
             catch (Exception ex)
             {
-                _messagingService?.AddError($"Error saving license data: {ex.Message}", "License");
+                GetMessagingService()?.AddError($"Error saving license data: {ex.Message}", "License");
             }
         }
 

@@ -1,6 +1,10 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
+using OOFindReplace.DocumentProcessing.Services;
+using Color = System.Drawing.Color;
+using Font = System.Drawing.Font;
+using ImageFormat = System.Drawing.Imaging.ImageFormat;
 
 namespace OOFindReplace.Desktop.Services;
 

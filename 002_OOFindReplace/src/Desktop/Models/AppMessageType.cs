@@ -1,0 +1,11 @@
+namespace OOFindReplace.Desktop.Models;
+
+/// <summary>
+/// Severity of an AppMessage.
+/// </summary>
+public enum AppMessageType
+{
+    Information,
+    Warning,
+    Error
+}
