@@ -16,11 +16,8 @@ public class ExisOneClientOptions
 
 public class ExisOneClient
 {
-    private readonly ExisOneClientOptions _options;
-
     public ExisOneClient(ExisOneClientOptions options)
     {
-        _options = options;
     }
 
     public string GetVersion() =>
@@ -63,11 +60,10 @@ public class ExisOneClient
         await Unreachable();
     }
 
-    private async Task Unreachable()
+    private static async Task Unreachable()
     {
         await Task.Yield();
-        var host = Uri.TryCreate(_options.BaseUrl, UriKind.Absolute, out var uri) ? uri.Host : _options.BaseUrl;
         throw new HttpRequestException(HttpRequestError.ConnectionError,
-            $"The licence server ({host}) could not be reached.");
+            "The licence server could not be reached.");
     }
 }
