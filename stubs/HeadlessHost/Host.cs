@@ -1,0 +1,121 @@
+// Stands in for the Windows platform that hosts the app (WinUI's app host): the UI thread and its
+// dispatcher, the animation manager, the application and window handlers, the Essentials services
+// and the OS dialogs. No window is drawn. The start program and the tests call it.
+using System.Reflection;
+using Microsoft.Maui;
+using Microsoft.Maui.Animations;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Devices;
+using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Handlers;
+using Microsoft.Maui.Hosting;
+using Microsoft.Maui.Storage;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace HeadlessHost;
+
+public static class Host
+{
+    private static readonly object Gate = new();
+    private static bool _installed;
+
+    /// <summary>The UI thread; run work that touches pages through <c>Host.Ui.InvokeAsync</c>.</summary>
+    public static UiDispatcher Ui { get; private set; } = null!;
+
+    public static IAnimationManager Animations { get; private set; } = null!;
+
+    /// <summary>Where Preferences, SecureStorage and FileSystem keep their files: $OOFR_DATA, else ~/.oofindreplace.</summary>
+    public static string DataFolder { get; private set; } = "";
+
+    /// <summary>Answers for the next file, folder and save dialogs.</summary>
+    public static DialogAnswers Dialogs { get; } = new();
+
+    /// <summary>The addresses the app asked to open (web pages, mail, files).</summary>
+    public static RecordingLauncher Launcher { get; } = new();
+
+    /// <summary>Sets up the platform stand-ins once per process; later calls do nothing.</summary>
+    public static void Install()
+    {
+        lock (Gate)
+        {
+            if (_installed) return;
+
+            var data = Environment.GetEnvironmentVariable("OOFR_DATA");
+            DataFolder = Directory.CreateDirectory(string.IsNullOrEmpty(data)
+                ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".oofindreplace")
+                : data).FullName;
+
+            Ui = new UiDispatcher();
+            DispatcherProvider.SetCurrent(Ui);
+            Animations = new AnimationManager(new UiTicker(Ui));
+
+            SetInternal(typeof(Preferences), "SetDefault", new FilePreferences(Path.Combine(DataFolder, "preferences.json")));
+            SetInternal(typeof(SecureStorage), "SetDefault", new FileSecureStorage(Path.Combine(DataFolder, "securestorage.json")));
+            SetInternal(typeof(FileSystem), "SetCurrent", new FolderFileSystem(DataFolder));
+            SetInternal(typeof(AppInfo), "SetCurrent", new AssemblyAppInfo());
+            SetInternal(typeof(DeviceInfo), "SetCurrent", new HostDeviceInfo());
+            SetInternal(typeof(Clipboard), "SetDefault", new MemoryClipboard());
+            SetInternal(typeof(Microsoft.Maui.ApplicationModel.Launcher), "SetDefault", Launcher);
+            SetInternal(typeof(FilePicker), "SetDefault", new QueuedFilePicker(Dialogs));
+
+            _installed = true;
+        }
+    }
+
+    /// <summary>
+    /// Starts a built app as the platform does: on the UI thread, creates its Application with a
+    /// handler over the app's services, asks it for its window and opens that window.
+    /// </summary>
+    public static Task<Window> StartAsync(MauiApp app) => StartAsync(app.Services);
+
+    public static Task<Window> StartAsync(IServiceProvider services)
+    {
+        Install();
+        return Ui.InvokeAsync(() =>
+        {
+            var context = new MauiContext(new HostServices(services));
+            var application = services.GetRequiredService<IApplication>();
+            application.Handler = WithContext(new HeadlessApplicationHandler(), context);
+
+            var window = application.CreateWindow(new ActivationState(context));
+            window.Handler = WithContext(new HeadlessWindowHandler(), context);
+            window.Created();
+            window.Activated();
+            return (Window)window;
+        });
+    }
+
+    private static IElementHandler WithContext(IElementHandler handler, IMauiContext context)
+    {
+        handler.SetMauiContext(context);
+        return handler;
+    }
+
+    // Essentials keeps its SetDefault/SetCurrent for the platform code.
+    private static void SetInternal(Type holder, string method, object implementation) =>
+        holder.GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)!
+            .Invoke(null, [implementation]);
+
+    /// <summary>The app's services, with the platform's own UI dispatcher and animation manager.</summary>
+    private sealed class HostServices(IServiceProvider services) : IServiceProvider
+    {
+        public object? GetService(Type serviceType) =>
+            serviceType == typeof(IDispatcher) ? Ui
+            : serviceType == typeof(IAnimationManager) ? Animations
+            : services.GetService(serviceType);
+    }
+}
+
+/// <summary>The application's handler; its platform element is a plain object, as no native app exists.</summary>
+public sealed class HeadlessApplicationHandler : ApplicationHandler
+{
+    protected override object CreatePlatformElement() => new();
+}
+
+/// <summary>The window's handler; its platform element is a plain object, as no window is drawn.</summary>
+public sealed class HeadlessWindowHandler : WindowHandler
+{
+    protected override object CreatePlatformElement() => new();
+}
