@@ -1,6 +1,7 @@
 // Stands in for the Windows file, folder and save dialogs: each answer is taken from a queue that
 // the caller fills (a test, as a user choosing in the dialog would). An empty queue reads as Cancel.
 using System.Collections.Concurrent;
+using CommunityToolkit.Maui.Storage;
 using Microsoft.Maui.Storage;
 
 namespace HeadlessHost;
@@ -44,4 +45,34 @@ internal sealed class QueuedFilePicker(DialogAnswers answers) : IFilePicker
 
     public Task<IEnumerable<FileResult>?> PickMultipleAsync(PickOptions? options = null) =>
         Task.FromResult<IEnumerable<FileResult>?>(answers.NextFiles().Select(path => new FileResult(path)).ToArray());
+}
+
+internal sealed class QueuedFolderPicker(DialogAnswers answers) : IFolderPicker
+{
+    public Task<FolderPickerResult> PickAsync(CancellationToken cancellationToken = default) =>
+        Task.FromResult(answers.NextFolder() is { } path
+            ? new FolderPickerResult(new Folder(path, Path.GetFileName(Path.TrimEndingDirectorySeparator(path))), null)
+            : new FolderPickerResult(null, new OperationCanceledException("Folder was not selected")));
+}
+
+/// <summary>Writes the stream to the answered path for real, as the platform saver does.</summary>
+internal sealed class QueuedFileSaver(DialogAnswers answers) : IFileSaver
+{
+    public async Task<FileSaverResult> SaveAsync(string fileName, Stream stream, CancellationToken cancellationToken = default)
+    {
+        if (answers.NextSave() is not { } path)
+            return new FileSaverResult(null, new OperationCanceledException("File was not saved"));
+        if (Directory.Exists(path))
+            path = Path.Combine(path, fileName);
+        try
+        {
+            await using var file = File.Create(path);
+            await stream.CopyToAsync(file, cancellationToken);
+            return new FileSaverResult(path, null);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            return new FileSaverResult(null, ex);
+        }
+    }
 }

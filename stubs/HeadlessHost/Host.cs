@@ -59,6 +59,8 @@ public static class Host
             SetInternal(typeof(Clipboard), "SetDefault", new MemoryClipboard());
             SetInternal(typeof(Microsoft.Maui.ApplicationModel.Launcher), "SetDefault", Launcher);
             SetInternal(typeof(FilePicker), "SetDefault", new QueuedFilePicker(Dialogs));
+            CommunityToolkit.Maui.Storage.FolderPicker.SetDefault(new QueuedFolderPicker(Dialogs));
+            CommunityToolkit.Maui.Storage.FileSaver.SetDefault(new QueuedFileSaver(Dialogs));
 
             _installed = true;
         }
