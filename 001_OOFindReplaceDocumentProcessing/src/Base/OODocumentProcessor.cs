@@ -398,6 +398,11 @@ public abstract class OODocumentProcessor : IDocumentProcessor, IDisposable
                                 LogImageProcessingDebug($"DEBUG: Processing manifest image: {fullPath} ({mediaType})");
                                 
                                 var imageFilePath = Path.Combine(TempDirectory, fullPath.Replace('/', Path.DirectorySeparatorChar));
+                                // The Pictures/ scan has already listed most of these.
+                                if (images.Any(img => img.FileName == Path.GetFileName(fullPath)))
+                                {
+                                    continue;
+                                }
                                 if (File.Exists(imageFilePath))
                                 {
                                     var imageData = await File.ReadAllBytesAsync(imageFilePath);

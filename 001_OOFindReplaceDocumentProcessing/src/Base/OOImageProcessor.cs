@@ -278,6 +278,22 @@ namespace OOFindReplace.DocumentProcessing.Base
                     {
                         // Level 6 on SharpZipLib's 0–9 scale.
                         zipStream.SetLevel(6); // Balanced compression
+                        // ODF readers need "mimetype" as the first entry, stored uncompressed.
+                        string mimetypePath = Path.Combine(TempDirectory, "mimetype");
+                        if (File.Exists(mimetypePath))
+                        {
+                            byte[] mimetype = await File.ReadAllBytesAsync(mimetypePath);
+                            var crc = new ICSharpCode.SharpZipLib.Checksum.Crc32();
+                            crc.Update(mimetype);
+                            zipStream.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("mimetype")
+                            {
+                                CompressionMethod = ICSharpCode.SharpZipLib.Zip.CompressionMethod.Stored,
+                                Size = mimetype.Length,
+                                Crc = crc.Value
+                            });
+                            await zipStream.WriteAsync(mimetype);
+                            zipStream.CloseEntry();
+                        }
                         // The empty relative path puts files from TempDirectory at the archive
                         // root, mirroring the unpacked layout.
                         await AddDirectoryToZip(zipStream, TempDirectory, "");
@@ -396,11 +412,15 @@ namespace OOFindReplace.DocumentProcessing.Base
             {
                 string fileName = Path.GetFileName(filePath);
                 string entryName = string.IsNullOrEmpty(relativePath) ? fileName : $"{relativePath}/{fileName}";
+                if (entryName == "mimetype")
+                    continue; // already written first by CreateFinalPackage
                 
                 var entry = new ICSharpCode.SharpZipLib.Zip.ZipEntry(entryName);
                 // Each entry keeps the extracted file's local last-write time, so files left
                 // unedited retain the times set at extraction.
                 entry.DateTime = File.GetLastWriteTime(filePath);
+                // A known size keeps Zip64 headers out of the entry; LibreOffice rejects them.
+                entry.Size = new FileInfo(filePath).Length;
                 
                 zipStream.PutNextEntry(entry);
                 
