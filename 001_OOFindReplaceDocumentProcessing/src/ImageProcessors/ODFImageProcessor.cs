@@ -288,7 +288,7 @@ namespace OOFindReplace.DocumentProcessing.ImageProcessors
             if (d.Length > 24 && d[0] == 0x89 && d[1] == 'P')
             {
                 // Chunks follow the 8-byte signature; pHYs gives pixels per metre when its unit is 1.
-                for (int i = 8; i + 21 <= d.Length; i += 12 + BigEndian(i, 4))
+                for (int i = 8; i + 21 <= d.Length && BigEndian(i, 4) >= 0; i += 12 + BigEndian(i, 4))
                 {
                     string type = Encoding.ASCII.GetString(d, i + 4, 4);
                     if (type == "pHYs" && d[i + 16] == 1)
