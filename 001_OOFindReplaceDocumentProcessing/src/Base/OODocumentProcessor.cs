@@ -778,6 +778,8 @@ public abstract class OODocumentProcessor : IDocumentProcessor, IDisposable
                 {
                     zipFile.BeginUpdate();
                     var files = Directory.GetFiles(TempDirectory, "*.*", SearchOption.AllDirectories);
+                    // ODF packaging: mimetype is the first entry, stored uncompressed.
+                    files = files.OrderBy(f => Path.GetRelativePath(TempDirectory, f) != "mimetype").ToArray();
                     foreach (var file in files)
                     {
                         var relativePath = Path.GetRelativePath(TempDirectory, file);
@@ -786,6 +788,9 @@ public abstract class OODocumentProcessor : IDocumentProcessor, IDisposable
                         {
                             try
                             {
+                                if (relativePath == "mimetype")
+                                    zipFile.Add(new StaticDiskDataSource(file), relativePath, CompressionMethod.Stored);
+                                else
                                 zipFile.Add(file, relativePath);
                                 break;
                             }

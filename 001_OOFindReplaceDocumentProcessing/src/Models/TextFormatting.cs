@@ -16,5 +16,11 @@ namespace OOFindReplace.DocumentProcessing.Models
         public string Style { get; set; } = string.Empty;
         /// <summary>"super", "sub" or empty.</summary>
         public string VerticalAlign { get; set; } = string.Empty;
+        /// <summary>
+        /// The properties in the negative state. In a search ("Not …") a run must not have them: a
+        /// flag must be off, a colour or style must differ. In a replacement ("Remove …") they are
+        /// taken off the replaced text; there any non-empty colour, style or alignment counts.
+        /// </summary>
+        public TextFormatting? Not { get; set; }
     }
 }

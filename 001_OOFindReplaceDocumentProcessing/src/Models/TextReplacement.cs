@@ -78,6 +78,16 @@ namespace OOFindReplace.DocumentProcessing.Models
         public bool FollowCase { get; set; } = false;
 
         /// <summary>
+        /// Spreadsheets: a match counts only when it is the whole content of the cell
+        /// </summary>
+        public bool EntireCell { get; set; } = false;
+
+        /// <summary>
+        /// Spreadsheets: search the cells' formulas (table:formula) instead of their shown values
+        /// </summary>
+        public bool ExcelFormula { get; set; } = false;
+
+        /// <summary>
         /// Text formatting to search for (null means search any formatting)
         /// </summary>
         public TextFormatting? SearchFormatting { get; set; }
@@ -110,11 +120,10 @@ namespace OOFindReplace.DocumentProcessing.Models
 
             if (MatchWholeWord)
             {
-                // The \b anchors wrap the whole pattern, so a regex alternation such as "a|b"
-                // becomes "\ba|b\b" and only the outer branches are anchored. A pattern that
-                // starts or ends with a non-word character never has a word boundary there against
-                // a following space.
-                pattern = @"\b" + pattern + @"\b";
+                // The group makes the \b anchors apply to every branch of an alternation such as
+                // "a|b". A pattern that starts or ends with a non-word character never has a word
+                // boundary there against a following space.
+                pattern = @"\b(?:" + pattern + @")\b";
             }
 
             // Compiled costs more on first use and pays off because the instance is cached.
@@ -173,6 +182,24 @@ namespace OOFindReplace.DocumentProcessing.Models
                     // Exact match required for specific values like super/sub
                     return false;
                 }
+            }
+
+            // "Not ..." criteria: a run that has any of the properties set in Not fails.
+            var not = SearchFormatting.Not;
+            if (not != null)
+            {
+                if ((not.IsItalic && formatting.IsItalic) || (not.IsBold && formatting.IsBold) ||
+                    (not.IsUnderline && formatting.IsUnderline) || (not.IsStrikeThrough && formatting.IsStrikeThrough))
+                    return false;
+                if (!string.IsNullOrEmpty(not.FontColor) && AreColorsEqual(not.FontColor, formatting.FontColor))
+                    return false;
+                if (!string.IsNullOrEmpty(not.HighlightColor) && AreColorsEqual(not.HighlightColor, formatting.HighlightColor))
+                    return false;
+                if (!string.IsNullOrEmpty(not.Style) && AreStylesEqual(not.Style, formatting.Style))
+                    return false;
+                if (!string.IsNullOrEmpty(not.VerticalAlign) && !string.IsNullOrEmpty(formatting.VerticalAlign) &&
+                    (not.VerticalAlign == "*VERTICAL_ALIGNED*" || not.VerticalAlign == formatting.VerticalAlign))
+                    return false;
             }
 
             return true;
@@ -333,7 +360,7 @@ namespace OOFindReplace.DocumentProcessing.Models
         /// <summary>
         /// Normalizes color values to a standard format for comparison
         /// </summary>
-        private string NormalizeColor(string color)
+        internal string NormalizeColor(string color)
         {
             if (string.IsNullOrEmpty(color))
                 return string.Empty;
@@ -480,7 +507,7 @@ namespace OOFindReplace.DocumentProcessing.Models
             }
 
             // If it's in a header
-            if (IsInDocumentSection(element, ancestorElements, "style:header"))
+            if (new[] { "style:header", "style:header-left", "style:header-first" }.Any(s => IsInDocumentSection(element, ancestorElements, s)))
             {
                 // Order decides precedence: a hyperlink or note inside a header follows
                 // SearchHeader, not SearchHyperlinks or SearchNotes.
@@ -488,7 +515,7 @@ namespace OOFindReplace.DocumentProcessing.Models
             }
 
             // If it's in a footer
-            if (IsInDocumentSection(element, ancestorElements, "style:footer"))
+            if (new[] { "style:footer", "style:footer-left", "style:footer-first" }.Any(s => IsInDocumentSection(element, ancestorElements, s)))
             {
                 return SearchFooter;
             }
@@ -528,9 +555,8 @@ namespace OOFindReplace.DocumentProcessing.Models
 
         private CasePattern AnalyzeCasePattern(string text)
         {
-            // The checks run in order. Text with no letters, such as "123", satisfies the first
-            // test and counts as AllUpperCase.
-            if (string.IsNullOrEmpty(text))
+            // The checks run in order. Text with no letters, such as "123", has no case pattern.
+            if (string.IsNullOrEmpty(text) || !text.Any(char.IsLetter))
                 return CasePattern.None;
 
             // Check for all uppercase
