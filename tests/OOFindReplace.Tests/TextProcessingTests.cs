@@ -129,18 +129,17 @@ public class TextProcessingTests
     [Fact]
     public async Task ReplacementFormattingGoesThroughANewStyleAndRemoves()
     {
-        var r = await Run("r.odt", Content("<office:text><text:p>an <text:span text:style-name=\"T1\">old</text:span> word</text:p></office:text>",
+        var r = await Run("r.odt", Content("<office:text><text:p>an <text:span text:style-name=\"T1\">old, old</text:span> word</text:p></office:text>",
                 "<style:style style:name=\"T1\" style:family=\"text\"><style:text-properties fo:font-style=\"italic\"/></style:style>"),
             Styles("<style:style style:name=\"T2\" style:family=\"text\"/><style:style style:name=\"Heading\" style:display-name=\"Heading\" style:family=\"paragraph\"/>"),
             new TextReplacement { SearchPattern = "old", ReplacementText = "new", ReplacementFormatting = new() { IsBold = true, Not = new() { IsItalic = true } } },
             new TextReplacement { SearchPattern = "word", ReplacementText = "term", ReplacementFormatting = new() { Style = "Heading" } });
 
         var paragraph = r.Content.Descendants(T + "p").Single();
-        Assert.Equal("an new term", paragraph.Value);
+        Assert.Equal("an new, new term", paragraph.Value);
         Assert.Equal("Heading", (string?)paragraph.Attribute(T + "style-name"));
-        var span = paragraph.Descendants(T + "span").Last(); // inside the italic span, which it overrides
-        Assert.Equal("new", span.Value);
-        Assert.Equal("T3", (string?)span.Attribute(T + "style-name"));
+        // Inside the italic span, which they override.
+        Assert.Equal(["new", "new"], paragraph.Descendants(T + "span").Where(s => (string?)s.Attribute(T + "style-name") == "T3").Select(s => s.Value));
         var properties = r.Content.Descendants(S + "style").Single(s => (string?)s.Attribute(S + "name") == "T3").Element(S + "text-properties")!;
         Assert.Equal("bold", (string?)properties.Attribute(Fo + "font-weight"));
         Assert.Equal("normal", (string?)properties.Attribute(Fo + "font-style"));

@@ -248,9 +248,10 @@ public abstract class OOTextProcessor : OODocumentProcessor
     }
 
     // Text and whitespace nodes take the new text; a text:s, text:tab or text:line-break gives way
-    // to a text node.
+    // to a text node. The run keeps the node's text for earlier matches in it.
     private static void SetText(XmlDocument doc, TextRun run, string text)
     {
+        run.Text = run.ModifiedText = text;
         if (run.TextNode is XmlText textNode)
         {
             textNode.Value = text;
