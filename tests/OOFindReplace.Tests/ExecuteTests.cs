@@ -1,0 +1,138 @@
+using System.Reflection;
+using System.Text;
+using HeadlessHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Storage;
+using OOFindReplace.Desktop.Enums;
+using OOFindReplace.Desktop.Models;
+using OOFindReplace.Desktop.Services;
+using OOFindReplace.Desktop.ViewModels;
+using OOFindReplace.DocumentProcessing.Factory;
+using OOFindReplace.DocumentProcessing.Services;
+using ImageOperationType = OOFindReplace.DocumentProcessing.Models.ImageOperationType;
+using OOFindReplace.Services;
+using Xunit;
+using static OOFindReplace.Tests.ImageTestDocuments;
+
+namespace OOFindReplace.Tests;
+
+/// <summary>
+/// Execute, driven through the main page's view model as the user's clicks would, in trial mode.
+/// </summary>
+[Collection("App services")]
+public class ExecuteTests
+{
+    private static readonly byte[] Red = Png(3, 2, 255, 0, 0), Green = Png(40, 40, 0, 255, 0);
+
+    public ExecuteTests() => Host.Install();
+
+    private static async Task<(MainViewModel Main, IMessagingService Messages)> StartAsync()
+    {
+        var services = new ServiceCollection()
+            .AddSingleton<ILicenseClientService, LicenseClientService>().AddSingleton<ITrialService, TrialService>()
+            .AddSingleton<AppStateService>().AddSingleton<ILoggingService, LoggingService>().AddSingleton<IMessagingService, MessagingService>()
+            .AddSingleton<DocumentProcessorFactory>().AddSingleton<ImageProcessorFactory>().AddSingleton<IWatermarkService, WatermarkService>()
+            .AddSingleton<OdfWatermarkService>().AddSingleton<AppSettingsService>().AddSingleton<IFolderPickerService, FolderPickerService>()
+            .AddSingleton<MainViewModel>().BuildServiceProvider();
+        var main = services.GetRequiredService<MainViewModel>();
+        await main.LoadAsync();
+        return (main, services.GetRequiredService<IMessagingService>());
+    }
+
+    /// <summary>in/a.odt and in/sub/b.odt, each "Before [red picture] after"; steps 1, 2 and 3 done as the user would.</summary>
+    private static async Task<(MainViewModel Main, IMessagingService Messages, string In)> PrepareAsync(bool pdf = false)
+    {
+        var input = TestEnvironment.NewFolder("in");
+        Directory.CreateDirectory(Path.Combine(input, "sub"));
+        File.Move(Build("odt", ("red.png", Red)), Path.Combine(input, "a.odt"));
+        File.Move(Build("odt", ("red.png", Red)), Path.Combine(input, "sub", "b.odt"));
+        await new AppStateService().SaveStateAsync(new AppState
+        {
+            ConvertToPdf = pdf,
+            FindReplaceParameters = [new FindReplaceParameter { TextToFind = "before", TextToReplace = "First", ReplaceBold = FormattingTriState.Is }],
+            ImageExtractionState = new ImageExtractionState
+            {
+                ExtractedImages = [new ImageInfo
+                {
+                    FileName = "red.png", Extension = ".png", OriginalImageData = Red, OperationType = ImageOperationType.ReplaceWithImage,
+                    ReplacementImageData = Green, DocumentPaths = [Path.Combine(input, "a.odt"), Path.Combine(input, "sub", "b.odt")],
+                }],
+            },
+        });
+        await new AppSettingsService().SaveAsync(new AppSettings { BackupDirectory = TestEnvironment.NewFolder("backup") });
+        var (main, messages) = await StartAsync();
+        main.IsOdtChecked = true;
+        main.SearchSubfolders = true;
+        Host.Dialogs.Folder(input);
+        await main.AddFolderCommand.ExecuteAsync(null);
+        return (main, messages, input);
+    }
+
+    private static string Text(string package) => Content(Read(package)).Document.DocumentElement!.InnerText;
+
+    [Fact]
+    public async Task ExecuteWritesBothDocumentsUnderTheDestinationWithTextFormattingWatermarkedPictureAndPdfs()
+    {
+        var (main, messages, input) = await PrepareAsync(pdf: true);
+        var destination = TestEnvironment.NewFolder("out");
+        Host.Dialogs.Folder(destination);
+        await main.BrowseDestinationCommand.ExecuteAsync(null);
+
+        await main.ExecuteCommand.ExecuteAsync(null);
+        await Host.Ui.InvokeAsync(() => { });  // the message log fills on the UI thread
+
+        foreach (var output in new[] { Path.Combine(destination, "a.odt"), Path.Combine(destination, "sub", "b.odt") })
+        {
+            var entries = Read(output);
+            var (content, ns) = Content(entries);
+            Assert.StartsWith("First", content.SelectSingleNode("//text:p", ns)!.InnerText);
+            var style = content.SelectSingleNode("//text:span[.='First']/@text:style-name", ns)!.Value;
+            Assert.NotNull(content.SelectSingleNode($"//style:style[@style:name='{style}']/style:text-properties[@fo:font-weight='bold']", ns));
+            var picture = content.SelectSingleNode("//draw:image/@xlink:href", ns)!.Value;
+            Assert.NotEqual("Pictures/red.png", picture);
+            Assert.NotEqual(Green.Length.ToString(), entries[picture]);  // watermarked in trial
+            var pdf = File.ReadAllText(Path.ChangeExtension(output, ".pdf"), Encoding.Latin1);
+            Assert.Contains("/Subtype/Image", pdf.Replace(" ", ""));  // the trial watermark; the document has no picture of its own left
+        }
+        Assert.Contains("Before", Text(Path.Combine(input, "a.odt")));
+        Assert.Contains(messages.Messages, m => m.Message.StartsWith("2 of 2 files processed, 0 failed; 2 text changes, 2 images changed, 2 PDFs made"));
+    }
+
+    [Fact]
+    public async Task OverwriteReplacesTheOriginalsAfterBackingThemUp()
+    {
+        var (main, messages, input) = await PrepareAsync();
+        main.OverwriteOriginalDocs = true;
+
+        await main.ExecuteCommand.ExecuteAsync(null);
+        await Host.Ui.InvokeAsync(() => { });  // the message log fills on the UI thread
+
+        Assert.StartsWith("First", Text(Path.Combine(input, "sub", "b.odt")));
+        var backup = Directory.GetDirectories((await new AppSettingsService().LoadAsync()).BackupDirectory).Single();
+        Assert.StartsWith("Before", Text(Path.Combine(backup, "sub", "b.odt")));
+        Assert.Contains(messages.Messages, m => m.Message.StartsWith("2 of 2 files processed"));
+    }
+
+    [Fact]
+    public async Task ExecuteAfterTheTrialHasExpiredSaysWhyAndChangesNothing()
+    {
+        var (main, messages, input) = await PrepareAsync();
+        main.OverwriteOriginalDocs = true;
+        var firstInstallKey = (string)typeof(LicenseClientService)
+            .GetField("FirstInstallDateKey", BindingFlags.NonPublic | BindingFlags.Static)!.GetRawConstantValue()!;
+        Preferences.Default.Set(firstInstallKey, DateTime.UtcNow.AddDays(-15).ToString("o"));
+        try
+        {
+            await main.ExecuteCommand.ExecuteAsync(null);
+        await Host.Ui.InvokeAsync(() => { });  // the message log fills on the UI thread
+        }
+        finally
+        {
+            Preferences.Default.Remove(firstInstallKey);
+        }
+
+        Assert.Contains(messages.Messages, m => m.Source == "Trial" && m.Message.Contains("trial period has expired"));
+        Assert.StartsWith("Before", Text(Path.Combine(input, "a.odt")));
+        Assert.Empty(Directory.GetDirectories((await new AppSettingsService().LoadAsync()).BackupDirectory));
+    }
+}
