@@ -50,6 +50,7 @@ public static class Host
             Ui = new UiDispatcher();
             DispatcherProvider.SetCurrent(Ui);
             Animations = new AnimationManager(new UiTicker(Ui));
+            SetMainThread(Ui);
 
             SetInternal(typeof(Preferences), "SetDefault", new FilePreferences(Path.Combine(DataFolder, "preferences.json")));
             SetInternal(typeof(SecureStorage), "SetDefault", new FileSecureStorage(Path.Combine(DataFolder, "securestorage.json")));
@@ -93,6 +94,15 @@ public static class Host
     {
         handler.SetMauiContext(context);
         return handler;
+    }
+
+    // MainThread keeps its implementation in an internal field, set by the platform code.
+    private static void SetMainThread(UiDispatcher ui)
+    {
+        var type = typeof(MainThread).GetNestedType("MainThreadImplementation", BindingFlags.NonPublic)!;
+        var implementation = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+            [new Func<bool>(() => !ui.IsDispatchRequired), new Action<Action>(action => ui.Dispatch(action))], null);
+        typeof(MainThread).GetField("s_mainThreadImplementation", BindingFlags.Static | BindingFlags.NonPublic)!.SetValue(null, implementation);
     }
 
     // Essentials keeps its SetDefault/SetCurrent for the platform code.
