@@ -3,6 +3,7 @@ using Xunit;
 
 namespace OOFindReplace.Tests;
 
+[Collection("App services")]
 public class SettingsTests
 {
     [Fact]

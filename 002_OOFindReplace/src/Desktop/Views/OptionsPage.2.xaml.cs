@@ -10,13 +10,7 @@ namespace OOFindReplace.Desktop.Views
     public partial class OptionsPage : TabbedPage
     {
         /// <summary>
-        /// Null when the page is built with the parameterless constructor; every handler checks it
-        /// before use, so the buttons then do nothing.
-        /// </summary>
-        private MainViewModel? _viewModel;
-
-        /// <summary>
-        /// Assigned in InitializeComponent, which runs before SetupView reads them, so the
+        /// Assigned in InitializeComponent, which runs before the constructor fills them, so the
         /// null-forgiving initialisers hold as long as that order is kept.
         /// </summary>
         private ContentPage MessagesPage = null!;
@@ -29,26 +23,6 @@ namespace OOFindReplace.Desktop.Views
         private Label EditionLabel = null!;
         private Label SystemInfoLabel = null!;
         private Label HardwareIdLabel = null!;
-
-        /// <summary>
-        /// Builds all three tabs first, then fills the About labels; SetupView would dereference
-        /// unset fields if it ran before InitializeComponent.
-        /// </summary>
-        public OptionsPage()
-        {
-            InitializeComponent();
-            SetupView();
-        }
-
-        /// <summary>
-        /// Chains to the parameterless constructor, so the view is built and SetupView has already
-        /// run before the view model is attached; bindings resolve once BindingContext is set.
-        /// </summary>
-        public OptionsPage(MainViewModel viewModel) : this()
-        {
-            _viewModel = viewModel;
-            BindingContext = viewModel;
-        }
 
         /// <summary>
         /// Builds the tab pages in code and stores the Messages and About pages in fields so later
@@ -139,8 +113,8 @@ namespace OOFindReplace.Desktop.Views
             // Text starts empty and is supplied by the binding through the converter, which turns
             // the installed flag into display text.
             var libreOfficeLabel = CreateSettingLabel(string.Empty);
-            // A relative path; it resolves against the page's BindingContext, which is only set by
-            // the constructor taking a view model.
+            // A relative path; it resolves against the page's BindingContext, which the constructor
+            // sets to the page.
             libreOfficeLabel.SetBinding(Label.TextProperty, new Binding("Settings.IsLibreOfficeInstalled", converter: installedTextConverter));
             settingsGrid.Add(libreOfficeLabel, 1, 2);
 
@@ -187,8 +161,7 @@ namespace OOFindReplace.Desktop.Views
             var backButton = new Button { Text = "Back", Style = defaultButtonStyle };
             backButton.Clicked += OnBackClicked;
 
-            // These counts start at zero and nothing in this page changes them, so any update has
-            // to come from elsewhere.
+            // These counts start at zero; UpdateMessageCounts keeps them current.
             ErrorCountLabel = new Label { Text = "Errors: 0", TextColor = Color.FromArgb("#F44336"), FontSize = 14 };
             WarningCountLabel = new Label { Text = "Warnings: 0", TextColor = Color.FromArgb("#FF9800"), FontSize = 14 };
             InfoCountLabel = new Label { Text = "Info: 0", TextColor = Color.FromArgb("#4CAF50"), FontSize = 14 };
@@ -201,8 +174,8 @@ namespace OOFindReplace.Desktop.Views
                 Children = { ErrorCountLabel, WarningCountLabel, InfoCountLabel }
             };
 
-            // Single selection is used as a click-to-copy gesture; the handler copies the chosen
-            // message and then resets the selection.
+            // Single selection is used as a click gesture; the handler opens a clickable message's
+            // link and then resets the selection.
             MessagesCollectionView = new CollectionView
             {
                 BackgroundColor = Colors.Black,
@@ -231,12 +204,7 @@ namespace OOFindReplace.Desktop.Views
                         }
                     }
                 },
-                ItemTemplate = new DataTemplate(() =>
-                {
-                    var messageLabel = new Label { TextColor = Colors.White };
-                    messageLabel.SetBinding(Label.TextProperty, "FormattedMessage");
-                    return messageLabel;
-                })
+                ItemTemplate = new DataTemplate(new MessageItemTemplate().LoadDataTemplate)
             };
             // Bound by name to the view model's Messages collection; the empty view shows while
             // that collection has no items.
@@ -257,7 +225,7 @@ namespace OOFindReplace.Desktop.Views
 
         /// <summary>
         /// The About tab: product name, version, edition, system details and hardware ID. The
-        /// labels start with placeholder text that SetupView overwrites.
+        /// labels start with placeholder text that PopulateAboutTab overwrites.
         /// </summary>
         private ContentPage CreateAboutPage()
         {
@@ -314,7 +282,7 @@ namespace OOFindReplace.Desktop.Views
                 HorizontalOptions = LayoutOptions.Center
             };
 
-            // The default text is replaced by SetupView with the edition derived from the license
+            // The default text is replaced by PopulateAboutTab with the edition derived from the license
             // state.
             EditionLabel = new Label
             {
@@ -491,20 +459,17 @@ namespace OOFindReplace.Desktop.Views
         }
 
         /// <summary>
-        /// Runs once from the constructor, before any view model is attached, so it only uses
-        /// static sources and not bindings.
+        /// Nothing calls it: PopulateAboutTab, which the constructor runs, fills the same labels.
+        /// It only uses static sources and not bindings.
         /// </summary>
         private void SetupView()
         {
             // Set version from DLL
-            var version = DllAssemblyInfo.SelectedValue;
+            var version = AppInfo.Current.VersionString;
             VersionLabel.Text = $"Version: {version}";
 
-            // Set edition from ExisOne based on Licensed property
-            var licenseManager = ExisOne.ClientCore.Instance.License;
-            // Treats a missing license object the same as an unlicensed one, giving Community
-            // Edition.
-            var isLicensed = licenseManager?.IsLicensed == true;
+            // Set edition from the activation state
+            var isLicensed = ActivationState.IsActivated;
             EditionLabel.Text = isLicensed ? "Professional Edition" : "Community Edition";
 
             // Get system info
@@ -519,8 +484,8 @@ namespace OOFindReplace.Desktop.Views
         {
             try
             {
-                // Hardware ID (using ExisOne Device ID)
-                var hardwareId = ExisOne.ClientCore.Instance.GetDeviceID();
+                // Hardware ID (from the licence service)
+                var hardwareId = Application.Current?.Handler?.MauiContext?.Services.GetService<OOFindReplace.Services.ILicenseClientService>()?.GetHardwareId();
                 // Set before the system details so the hardware ID still shows if gathering those
                 // details throws.
                 HardwareIdLabel.Text = $"Hardware ID: {hardwareId}";
@@ -540,74 +505,8 @@ namespace OOFindReplace.Desktop.Views
         }
 
         /// <summary>
-        /// All navigation and browse actions go through the view model's commands; without a view
-        /// model these handlers do nothing.
+        /// The time the app's assembly file was written.
         /// </summary>
-        private void OnBackClicked(object? sender, EventArgs e)
-        {
-            if (_viewModel != null)
-            {
-                _viewModel.GoBackCommand.Execute(null);
-            }
-        }
-
-        private void OnBrowseBackupClicked(object? sender, EventArgs e)
-        {
-            if (_viewModel != null)
-            {
-                _viewModel.BrowseBackupDirectoryCommand.Execute(null);
-            }
-        }
-
-        private void OnBrowseSofficeClicked(object? sender, EventArgs e)
-        {
-            if (_viewModel != null)
-            {
-                _viewModel.BrowseSofficePathCommand.Execute(null);
-            }
-        }
-
-        /// <summary>
-        /// Joins messages with a newline in collection order; an empty collection copies an empty
-        /// string.
-        /// </summary>
-        private void OnCopyMessagesClicked(object? sender, EventArgs e)
-        {
-            if (_viewModel?.Messages != null)
-            {
-                var messages = string.Join("\n", _viewModel.Messages.Select(m => m.FormattedMessage));
-                MainViewModel.CopyToClipboard(messages);
-            }
-        }
-
-        private void OnClearMessagesClicked(object? sender, EventArgs e)
-        {
-            if (_viewModel != null)
-            {
-                // Unlike the copy handler this does not null-check Messages, only the view model.
-                _viewModel.Messages.Clear();
-            }
-        }
-
-        /// <summary>
-        /// Clicking a row copies that message's formatted text to the clipboard.
-        /// </summary>
-        private void OnMessageSelected(object? sender, SelectionChangedEventArgs e)
-        {
-            if (_viewModel?.Messages != null && e.CurrentSelection.FirstOrDefault() is MessageDisplay selectedMessage)
-            {
-                var formattedText = selectedMessage.FormattedMessage;
-                MainViewModel.CopyToClipboard(formattedText);
-            }
-
-            // Clear selection so it can be selected again
-            if (sender is CollectionView collectionView)
-            {
-                // Resetting the selection raises SelectionChanged again with an empty selection;
-                // the type check above skips that case. It also lets the same row be clicked again
-                // to copy it again.
-                collectionView.SelectedItem = null;
-            }
-        }
+        private static DateTime GetBuildDate() => File.GetLastWriteTime(typeof(OptionsPage).Assembly.Location);
     }
 }

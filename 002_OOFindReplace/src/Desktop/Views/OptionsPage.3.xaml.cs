@@ -4,7 +4,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Extensions;
-using OOFindReplace.Models;
 using OOFindReplace.Desktop.Models;
 using Microsoft.Maui.Storage;
 

@@ -6,12 +6,6 @@ namespace OOFindReplace.Desktop.Views;
 
 public partial class OptionsPage : TabbedPage
 {
-    public OptionsPage(OptionsViewModel vm)
-    {
-        InitializeComponent();
-        BindingContext = vm;
-    }
-
     private sealed class MessageItemTemplate
     {
         /// <summary>

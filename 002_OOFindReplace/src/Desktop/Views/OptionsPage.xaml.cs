@@ -24,11 +24,16 @@ public partial class OptionsPage : TabbedPage
     public ObservableCollection<AppMessage> Messages => _messagingService?.Messages ?? new ObservableCollection<AppMessage>();
 
     public OptionsPage()
-    {
         // Get services from DI
-        _messagingService = Application.Current?.Handler?.MauiContext?.Services.GetService<IMessagingService>() 
-            ?? throw new InvalidOperationException("MessagingService not found");
-        
+        : this(Application.Current?.Handler?.MauiContext?.Services.GetService<IMessagingService>() 
+            ?? throw new InvalidOperationException("MessagingService not found"), new AppSettingsService())
+    {
+    }
+
+    public OptionsPage(IMessagingService messagingService, AppSettingsService settingsService)
+    {
+        _messagingService = messagingService;
+        _settingsService = settingsService;
         BindingContext = this;
         InitializeComponent();
         
@@ -196,20 +201,12 @@ public partial class OptionsPage : TabbedPage
     
     private void OnMessageAdded(object? sender, AppMessage e)
     {
-        MainThread.BeginInvokeOnMainThread(UpdateMessageCounts);
+        Dispatcher.Dispatch(UpdateMessageCounts);
     }
     
     private void OnMessagesCleared(object? sender, EventArgs e)
     {
-        MainThread.BeginInvokeOnMainThread(UpdateMessageCounts);
-    }
-
-    protected override async void OnDisappearing()
-    {
-        base.OnDisappearing();
-        
-        // Save settings when leaving the page
-        await _settingsService.SaveAsync(Settings);
+        Dispatcher.Dispatch(UpdateMessageCounts);
     }
 
     private async void OnBrowseBackupClicked(object? sender, EventArgs e)
@@ -221,6 +218,7 @@ public partial class OptionsPage : TabbedPage
         if (!string.IsNullOrWhiteSpace(result))
         {
             Settings.BackupDirectory = result;
+            OnPropertyChanged(nameof(Settings));
             await _settingsService.SaveAsync(Settings);
         }
     }
@@ -233,8 +231,9 @@ public partial class OptionsPage : TabbedPage
         
         if (!string.IsNullOrWhiteSpace(result))
         {
-            string sofficePath = Path.Combine(result, "soffice.exe");
+            string sofficePath = Path.Combine(result, OperatingSystem.IsWindows() ? "soffice.exe" : "soffice");
             Settings.SofficePathOverride = File.Exists(sofficePath) ? sofficePath : result;
+            OnPropertyChanged(nameof(Settings));
             await _settingsService.SaveAsync(Settings);
         }
     }
@@ -365,7 +364,7 @@ public partial class OptionsPage : TabbedPage
         try
         {
             // Navigate to License page - need to get it from services
-            var licensePage = Application.Current?.Handler?.MauiContext?.Services.GetService<LicensePage>();
+            var licensePage = Application.Current?.Handler?.MauiContext?.Services.GetService<ActivationPage>();
             if (licensePage != null)
             {
                 await Navigation.PushModalAsync(licensePage);
@@ -438,12 +437,12 @@ public partial class OptionsPage : TabbedPage
         }
     }
 
+#if WINDOWS
     /// <summary>
     /// Handles key down events looking for Shift+Plus combination.
     /// </summary>
     private async void OnWindowKeyDown(object sender, Microsoft.UI.Xaml.Input.KeyRoutedEventArgs e)
     {
-#if WINDOWS
         // Check for Shift+Plus (numeric keypad or main keyboard)
         bool isShiftPressed = (Microsoft.UI.Input.InputKeyboardSource.GetKeyStateForCurrentThread(Windows.System.VirtualKey.Shift) & Windows.UI.Core.CoreVirtualKeyStates.Down) == Windows.UI.Core.CoreVirtualKeyStates.Down;
         
@@ -452,8 +451,8 @@ public partial class OptionsPage : TabbedPage
             await ToggleDebugSettingsAsync();
             e.Handled = true;
         }
-#endif
     }
+#endif
 
     /// <summary>
     /// Toggles all debug settings between enabled and disabled.
