@@ -201,12 +201,12 @@ public partial class OptionsPage : TabbedPage
     
     private void OnMessageAdded(object? sender, AppMessage e)
     {
-        Dispatcher.Dispatch(UpdateMessageCounts);
+        MainThread.BeginInvokeOnMainThread(UpdateMessageCounts);
     }
     
     private void OnMessagesCleared(object? sender, EventArgs e)
     {
-        Dispatcher.Dispatch(UpdateMessageCounts);
+        MainThread.BeginInvokeOnMainThread(UpdateMessageCounts);
     }
 
     private async void OnBrowseBackupClicked(object? sender, EventArgs e)
