@@ -13,7 +13,6 @@ using OOFindReplace.Desktop.Services;
 using OOFindReplace.Services;
 using Microsoft.Extensions.DependencyInjection;
 using ExisOne.Client;
-using OOFindReplace.Client;
 using System.Globalization;
 
 namespace OOFindReplace
@@ -277,6 +276,7 @@ namespace OOFindReplace
 
             // Windows display language (comma-separated since Windows allows multiple languages)
             var windowsLanguage = uiCulture.DisplayName;
+#if WINDOWS
             try
             {
                 var userLanguages = global::Windows.System.UserProfile.GlobalizationPreferences.Languages;
@@ -286,6 +286,7 @@ namespace OOFindReplace
                 }
             }
             catch { } // Use fallback
+#endif
 
             sb.Append($"Language: {windowsLanguage}");
 

@@ -98,7 +98,7 @@ public partial class App : Application
             }
 
             // Create and push MainPage without animation for faster load
-            var mainPage = services.GetService<Views.MainPage>();
+            var mainPage = services.GetService(Type.GetType("OOFindReplace.Desktop.Views.MainPage")!) as Page;
             if (mainPage != null)
             {
                 // The splash page remains the navigation root, so the main page is pushed on top
@@ -311,12 +311,16 @@ public partial class App : Application
         // empty list leaves "Unknown".
         try
         {
+#if WINDOWS
             // Try to use WinRT API for Windows preferred languages
             var preferredLanguages = global::Windows.System.UserProfile.GlobalizationPreferences.Languages;
             if (preferredLanguages != null && preferredLanguages.Count > 0)
             {
                 languageDisplay = string.Join(", ", preferredLanguages);
             }
+#else
+            languageDisplay = currentUICulture.DisplayName;
+#endif
         }
         catch
         {
