@@ -182,7 +182,7 @@ public partial class SplashPage : ContentPage
             await Task.Delay(300);
 
             // Navigate to main app on UI thread
-            await Dispatcher.DispatchAsync(() =>
+            await MainThread.InvokeOnMainThreadAsync(() =>
             {
                 if (Application.Current != null)
                 {
@@ -196,7 +196,7 @@ public partial class SplashPage : ContentPage
 
             // Still navigate to main page after a short delay
             await Task.Delay(3000);
-            await Dispatcher.DispatchAsync(() =>
+            await MainThread.InvokeOnMainThreadAsync(() =>
             {
                 if (Application.Current != null)
                 {
@@ -218,7 +218,7 @@ public partial class SplashPage : ContentPage
         var inactiveColor = Color.FromArgb("#3a3a5a");
 
         // Update dots colors
-        Dispatcher.Dispatch(() =>
+        MainThread.BeginInvokeOnMainThread(() =>
         {
             for (var i = 0; i < _dots.Length; i++)
             {
