@@ -24,5 +24,6 @@ public class SettingsTests
         Assert.False(loaded.RemoveWriterFooters);
         Assert.Equal("/tmp/footer.odt", loaded.ReplaceFooterSourceFile);
         Assert.StartsWith(TestEnvironment.Root, AppSettingsService.SettingsFilePath);
+        await new AppSettingsService().SaveAsync(new AppSettings());
     }
 }

@@ -7,7 +7,7 @@ using static OOFindReplace.Tests.OdfTestDocument;
 
 namespace OOFindReplace.Tests;
 
-public class TextProcessingTests
+public partial class TextProcessingTests
 {
     static readonly XNamespace T = "urn:oasis:names:tc:opendocument:xmlns:text:1.0";
     static readonly XNamespace Tb = "urn:oasis:names:tc:opendocument:xmlns:table:1.0";

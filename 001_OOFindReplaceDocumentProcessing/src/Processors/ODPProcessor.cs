@@ -26,4 +26,7 @@ public class ODPProcessor : OOTextProcessor
     // Speaker notes are presentation:notes, not text:note, so the base rules would read them as body.
     protected override bool IsInSearchedSection(TextReplacement replacement, XmlNode node) =>
         Ancestor(node, PresentationNs, "notes") != null ? replacement.SearchNotes : base.IsInSearchedSection(replacement, node);
+
+    protected override bool ApplyOptions(XmlDocument doc, string fileName, AppSettings settings) =>
+        RemoveHighlightColorAndLinks(doc, settings);
 }

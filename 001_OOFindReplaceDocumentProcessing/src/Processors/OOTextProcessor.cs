@@ -74,6 +74,40 @@ public abstract class OOTextProcessor : OODocumentProcessor
     /// <summary>Called once a paragraph's text has changed.</summary>
     protected virtual void OnParagraphChanged(XmlElement paragraph) { }
 
+    /// <summary>The additional options of the settings, applied to a file after the replacements; true when it changed.</summary>
+    protected virtual bool ApplyOptions(XmlDocument doc, string fileName, AppSettings settings) => false;
+
+    /// <summary>
+    /// The Writer and Impress options: highlight (fo:background-color) and font colour (fo:color)
+    /// go from the text properties of every style; hyperlinks give way to their text.
+    /// </summary>
+    protected static bool RemoveHighlightColorAndLinks(XmlDocument doc, AppSettings settings)
+    {
+        bool changed = false;
+        foreach (var properties in doc.GetElementsByTagName("text-properties", StyleNs).OfType<XmlElement>())
+        {
+            foreach (var (remove, name) in new[] { (settings.RemoveHighlightWriterAndImpress, "background-color"), (settings.RemoveFontColorWriterAndImpress, "color") })
+            {
+                if (remove && properties.HasAttribute(name, FoNs))
+                {
+                    properties.RemoveAttribute(name, FoNs);
+                    changed = true;
+                }
+            }
+        }
+        if (settings.RemoveHyperlinksKeepText)
+        {
+            foreach (var link in doc.GetElementsByTagName("a", TextNs).OfType<XmlElement>().ToList())
+            {
+                while (link.FirstChild != null)
+                    link.ParentNode!.InsertBefore(link.FirstChild, link);
+                link.ParentNode!.RemoveChild(link);
+                changed = true;
+            }
+        }
+        return changed;
+    }
+
     protected override async Task ProcessXmlFiles()
     {
         var files = new List<(string Path, XmlDocument Doc)>();
@@ -90,6 +124,7 @@ public abstract class OOTextProcessor : OODocumentProcessor
         }
         _documents = files.Select(f => f.Doc).ToList();
         var stylesDoc = files.FirstOrDefault(f => Path.GetFileName(f.Path) == "styles.xml").Doc;
+        var settings = await new AppSettingsService().LoadAsync();
 
         for (int i = 0; i < files.Count; i++)
         {
@@ -98,8 +133,9 @@ public abstract class OOTextProcessor : OODocumentProcessor
             int before = _changesMade;
             foreach (var replacement in Replacements.Where(r => !string.IsNullOrEmpty(r.SearchPattern)))
                 ReplaceInDocument(doc, replacement, Path.GetFileName(path));
+            bool optionsApplied = ApplyOptions(doc, Path.GetFileName(path), settings);
 
-            if (_changesMade > before)
+            if (_changesMade > before || optionsApplied)
             {
                 _xmlDocument = doc;
                 await SaveContentXml(path);

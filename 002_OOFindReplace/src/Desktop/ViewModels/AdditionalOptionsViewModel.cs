@@ -9,6 +9,11 @@ namespace OOFindReplace.Desktop.ViewModels
     public partial class AdditionalOptionsViewModel : ObservableObject
     {
         private readonly AppSettingsService _settingsService;
+        // Set while the stored values are copied in, so that their change handlers save nothing.
+        private bool _isLoading;
+
+        /// <summary>Completes once the stored settings are loaded.</summary>
+        public Task Loading { get; }
 
         [ObservableProperty]
         private bool removeWriterHeaders;
@@ -44,11 +49,12 @@ namespace OOFindReplace.Desktop.ViewModels
         public AdditionalOptionsViewModel(AppSettingsService settingsService)
         {
             _settingsService = settingsService;
-            LoadAsync();
+            Loading = LoadAsync();
         }
 
         private async Task LoadAsync()
         {
+            _isLoading = true;
             var settings = await _settingsService.LoadAsync();
             RemoveWriterHeaders = settings.RemoveWriterHeaders;
             RemoveWriterFooters = settings.RemoveWriterFooters;
@@ -61,10 +67,13 @@ namespace OOFindReplace.Desktop.ViewModels
             ReplaceHeaderSourceFile = settings.ReplaceHeaderSourceFile ?? string.Empty;
             ReplaceWriterFooterEnable = settings.ReplaceWriterFooterEnable;
             ReplaceFooterSourceFile = settings.ReplaceFooterSourceFile ?? string.Empty;
+            _isLoading = false;
         }
 
         public async Task SaveNowAsync()
         {
+            if (_isLoading)
+                return;
             // Reload the stored settings before copying this screen's values in, so that fields
             // this screen doesn't edit keep their saved values.
             var settings = await _settingsService.LoadAsync();
