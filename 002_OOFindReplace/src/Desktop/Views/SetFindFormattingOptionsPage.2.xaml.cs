@@ -169,7 +169,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
 		Grid.SetColumn(label, 0);
 		Grid.SetColumnSpan(label, 2);
 		label.Text = "Set Find Text Formatting";
-		label.FontSize = Device.GetNamedSize(NamedSize.Large, label.GetType());
+		label.FontSize = 24;
 		label.TextColor = Colors.White;
 		label.HorizontalOptions = LayoutOptions.Center;
 		label.Margin = new Microsoft.Maui.Thickness(0d, 0d, 0d, 10d);

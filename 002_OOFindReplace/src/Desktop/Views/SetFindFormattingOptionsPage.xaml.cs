@@ -5,7 +5,9 @@ using System.Drawing;
 using System.Collections.Concurrent;
 
 
+#if WINDOWS
 using WinRT;
+#endif
 
 using ICSharpCode.SharpZipLib.Zip;
 
@@ -21,7 +23,9 @@ using System.Net.Http;
 
 using System;
 
+#if WINDOWS
 using WinRT.OOFindReplaceVtableClasses;
+#endif
 
 using System.Xml.XPath;
 
@@ -35,7 +39,6 @@ using Microsoft.Maui.Controls.Compatibility;
 
 using System.IO.Compression;
 
-using static OOFindReplace.Desktop.DesktopUtilities;
 
 using System.Drawing.Text;
 
@@ -45,9 +48,10 @@ using Microsoft.Maui;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 
-using static OOFindReplace.Desktop.OOXMLUtilities;
 
+#if WINDOWS
 using WinRT.Interop;
+#endif
 
 using CommunityToolkit.Maui.Core.Extensions;
 
@@ -57,7 +61,6 @@ using Microsoft.Maui.Controls.Shapes;
 
 using Microsoft.Maui.Graphics.Text;
 
-using static OOFindReplace.Desktop.Constants;
 
 using Microsoft.Maui.Controls.Xaml;
 
@@ -80,9 +83,13 @@ using Microsoft.Maui.Dispatching;
 
 using Microsoft.Maui.Graphics.Platform;
 
+#if WINDOWS
 using Microsoft.UI;
+#endif
 
+#if WINDOWS
 using Microsoft.UI.Windowing;
+#endif
 
 using OOFindReplace.Desktop.Services;
 
@@ -94,7 +101,6 @@ using Application = Microsoft.Maui.Controls.Application;
 
 using Colors = Microsoft.Maui.Graphics.Colors;
 
-using ColorTypeConverter = Microsoft.Maui.Controls.ColorTypeConverter;
 
 using Color = Microsoft.Maui.Graphics.Color;
 
@@ -112,12 +118,18 @@ using Rect = Microsoft.Maui.Graphics.Rect;
 
 namespace OOFindReplace.Desktop.Views;
 
+#if WINDOWS
 [WinRTExposedType(typeof(OOFindReplace_AppShellWinRTTypeDetails))]
+#endif
 [XamlFilePath("src\\OOFindReplace.Desktop\\Views\\SetFindFormattingOptionsPage.xaml")]
+#if WINDOWS
 [WinRTRuntimeClassName("Microsoft.UI.Xaml.Data.INotifyPropertyChanged")]
+#endif
 public partial class SetFindFormattingOptionsPage : ContentPage
 {
     private readonly SetFindFormattingOptionsViewModel _viewModel;
+    // Built and assigned by InitializeComponent in SetFindFormattingOptionsPage.2.
+    private Picker StylePicker;
 
     /// <summary>
     /// The view model is injected and also used as the binding context, so bindings and code-behind
@@ -135,7 +147,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         base.OnAppearing();
         // Queued to run on the main thread after OnAppearing returns, so the picker is set after
         // the current layout pass, not during it.
-        MainThread.BeginInvokeOnMainThread(() =>
+        Dispatcher.Dispatch(() =>
         {
             // Nothing is reset when there is no parameter to edit; the picker then keeps whatever
             // its bindings produced.

@@ -81,7 +81,7 @@ public partial class SetReplaceFormattingOptionsPage : ContentPage
 		var titleLabel = new Label
 		{
 			Text = "Set Replace Text Formatting",
-			FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
+			FontSize = 24,
 			TextColor = Colors.White,
 			HorizontalOptions = LayoutOptions.Center,
 			Margin = new Thickness(0, 0, 0, 10),
@@ -225,7 +225,7 @@ public partial class SetReplaceFormattingOptionsPage : ContentPage
 		void AddOption(int row, int column, string text, string groupName, string path, IValueConverter converter)
 		{
 			var radioButton = new RadioButton { Content = text, GroupName = groupName };
-			radioButton.SetBinding(RadioButton.IsCheckedProperty, new Binding(path, BindingMode.OneWay, converter));
+			radioButton.SetBinding(RadioButton.IsCheckedProperty, new Binding(path, BindingMode.TwoWay, converter));
 			var border = new Border
 			{
 				BackgroundColor = Colors.Gray,
@@ -317,7 +317,7 @@ public partial class SetReplaceFormattingOptionsPage : ContentPage
 		}
 		Place(StylePicker, 6, 1);
 		StylePicker.SetBinding(Picker.ItemsSourceProperty, new Binding("CommonStyleNames"));
-		StylePicker.SetBinding(Picker.SelectedItemProperty, new Binding("ParameterToEdit.ActualReplaceStyleName", BindingMode.OneWay));
+		StylePicker.SetBinding(Picker.SelectedItemProperty, new Binding("ParameterToEdit.ActualReplaceStyleName", BindingMode.TwoWay));
 		optionsGrid.Children.Add(StylePicker);
 		AddOptions(6, "StyleGroup", "ParameterToEdit.ReplaceStyle", "Apply Style", "Remove Style");
 

@@ -17,6 +17,6 @@ public partial class SetReplaceFormattingOptionsPage : ContentPage
     /// <param name="e">The event arguments.</param>
     private void ReplaceStrikethroughCheckBox_CheckedChanged(object? sender, CheckedChangedEventArgs e)
     {
-        ViewModel?.ParameterToEdit?.ReplaceStrikeThru = FormattingTriState.Set;
+        _viewModel?.ParameterToEdit?.ReplaceStrikeThru = e.Value ? FormattingTriState.Is : FormattingTriState.Any;
     }
 }

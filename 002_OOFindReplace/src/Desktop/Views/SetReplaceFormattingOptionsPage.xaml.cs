@@ -8,6 +8,8 @@ namespace OOFindReplace.Desktop.Views;
 public partial class SetReplaceFormattingOptionsPage : ContentPage
 {
     private readonly SetReplaceFormattingOptionsViewModel? _viewModel;
+    // Built and assigned by InitializeComponent in SetReplaceFormattingOptionsPage.2.
+    private Picker StylePicker;
 
     /// <summary>
     /// Leaves _viewModel null, so no style list is filled.
@@ -30,7 +32,7 @@ public partial class SetReplaceFormattingOptionsPage : ContentPage
         // The list is filled and preselected on a later main-thread pass rather than inline;
         // ItemsSource is assigned before SelectedItem so the current style name can match an entry
         // in the list.
-        MainThread.BeginInvokeOnMainThread(() =>
+        Dispatcher.Dispatch(() =>
         {
             // Skipped when the page was built without a view model or nothing is being edited.
             if (_viewModel?.ParameterToEdit != null && StylePicker != null)
