@@ -83,7 +83,7 @@ public class ParameterEntryTests
 
             await vm.EditFindFormattingCommand.ExecuteAsync(row);
             var findVm = (SetFindFormattingOptionsViewModel)shell.CurrentPage.BindingContext;
-            Check(shell.CurrentPage, "Bold", "Not In Italics", "In Font Color", "Superscript");
+            Check(shell.CurrentPage, "Bold", "Underlined", "Not In Italics", "In Font Color", "Superscript");
             await PickColor(shell, findVm.SelectFontColorCommand, "255", "0", "0");
             await findVm.CloseWindowCommand.ExecuteAsync(null);
 
@@ -104,7 +104,7 @@ public class ParameterEntryTests
         var t = Assert.Single(saved.ToTextReplacements());
         Assert.Equal(("alpha", "beta", false, true, true, true), (t.SearchPattern, t.ReplacementText, t.IsRegex, t.MatchCase, t.MatchWholeWord, t.EntireCell));
         var find = t.SearchFormatting!;
-        Assert.Equal((true, false, "#ff0000", "", "*VERTICAL_ALIGNED*"), (find.IsBold, find.IsItalic, find.FontColor, find.HighlightColor, find.VerticalAlign));
+        Assert.Equal((true, true, false, "#ff0000", "", "*VERTICAL_ALIGNED*"), (find.IsBold, find.IsUnderline, find.IsItalic, find.FontColor, find.HighlightColor, find.VerticalAlign));
         Assert.Equal((true, false, ""), (find.Not!.IsItalic, find.Not.IsBold, find.Not.FontColor));
         var apply = t.ReplacementFormatting!;
         Assert.Equal((true, false, "#ffff00", "Heading 1", ""), (apply.IsItalic, apply.IsBold, apply.HighlightColor, apply.Style, apply.FontColor));
