@@ -6,11 +6,13 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Hosting;
 using Microsoft.Maui.Hosting;
 using Microsoft.Maui.LifecycleEvents;
+#if WINDOWS
 using Microsoft.UI;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
 using Windows.Graphics;
 using WinRT.Interop;
+#endif
 using OOFindReplace.DocumentProcessing.Factory;
 using OOFindReplace.DocumentProcessing.Services;
 using OOFindReplace.Desktop.Services;
@@ -26,11 +28,13 @@ namespace OOFindReplace;
 /// </summary>
 public static class MauiProgram
 {
+#if WINDOWS
     private const int DefaultWindowWidth = 1200;
     private const int DefaultWindowHeight = 800;
 
     [DllImport("user32.dll")]
     private static extern uint GetDpiForWindow(nint hwnd);
+#endif
 
     public static MauiApp CreateMauiApp()
     {
@@ -58,7 +62,10 @@ public static class MauiProgram
         builder.Services.AddSingleton<ILoggingService, LoggingService>();
         builder.Services.AddSingleton<IMessagingService, MessagingService>();
         builder.Services.AddSingleton<DocumentProcessorFactory>();
+        builder.Services.AddSingleton<ImageProcessorFactory>();
         builder.Services.AddSingleton<IWatermarkService, WatermarkService>();
+        builder.Services.AddSingleton<OdfWatermarkService>();
+        builder.Services.AddSingleton<AppSettingsService>();
 
         // Register pages
         builder.Services.AddTransient<MainPage>();
@@ -74,6 +81,8 @@ public static class MauiProgram
         builder.Services.AddTransient<ImageDetailPage>();
         builder.Services.AddTransient<ImageReplacementOptionsPage>();
         builder.Services.AddTransient<OptionsPage>();
+        builder.Services.AddTransient<SupportPage>();
+        builder.Services.AddTransient<AdditionalOptionsPage>();
 
         // Register view models
         builder.Services.AddTransient<SplashViewModel>();
@@ -84,6 +93,7 @@ public static class MauiProgram
         builder.Services.AddTransient<ImageFindReplaceViewModel>();
         builder.Services.AddTransient<ImageDetailViewModel>();
         builder.Services.AddTransient<ImageReplacementOptionsViewModel>();
+        builder.Services.AddTransient<AdditionalOptionsViewModel>();
         // MainViewModel is a singleton so its state lasts across navigations, unlike the transient
         // view models.
         builder.Services.AddSingleton<MainViewModel>();
@@ -105,6 +115,7 @@ public static class MauiProgram
     /// </summary>
     private static MauiAppBuilder ConfigureWindowSize(this MauiAppBuilder builder)
     {
+#if WINDOWS
         builder.ConfigureLifecycleEvents(events =>
         {
             events.AddWindows(windowsLifecycleBuilder =>
@@ -152,6 +163,7 @@ public static class MauiProgram
                 });
             });
         });
+#endif
 
         return builder;
     }

@@ -90,6 +90,35 @@ public static class Host
         });
     }
 
+    /// <summary>
+    /// Waits (bounded) until the page the window shows, inside its shell if it has one, passes the
+    /// test; that page, or null when the time ran out.
+    /// </summary>
+    public static async Task<Page?> WaitForPageAsync(Window window, Func<Page, bool> test, TimeSpan timeout)
+    {
+        var until = DateTime.UtcNow + timeout;
+        while (true)
+        {
+            var page = await Ui.InvokeAsync(() => window.Page is Shell shell ? Shown(shell) : window.Page);
+            if (page != null && test(page))
+                return page;
+            if (DateTime.UtcNow > until)
+                return null;
+            await Task.Delay(100);
+        }
+    }
+
+    /// <summary>
+    /// The shell's current page; the platform's shell view creates it when it shows the shell's
+    /// current item, as this does.
+    /// </summary>
+    private static Page? Shown(Shell shell)
+    {
+        if (shell.CurrentItem?.CurrentItem?.CurrentItem is IShellContentController content)
+            content.GetOrCreateContent();
+        return shell.CurrentPage;
+    }
+
     private static IElementHandler WithContext(IElementHandler handler, IMauiContext context)
     {
         handler.SetMauiContext(context);

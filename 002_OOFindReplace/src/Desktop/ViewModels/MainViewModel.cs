@@ -80,6 +80,9 @@ public partial class MainViewModel : ObservableObject
     public bool CanExecuteRun => SelectedFileCount > 0 && (OverwriteOriginalDocs || !string.IsNullOrWhiteSpace(DestinationFolderPath));
     public string LogFilePath => _loggingService.CurrentLogPath;
 
+    /// <summary>The message log, for the Settings page built over this view model.</summary>
+    public ObservableCollection<AppMessage> Messages => _messagingService.Messages;
+
     /// <summary>
     /// Reads the saved state and settings again (the other pages write their parts of the state).
     /// </summary>
@@ -293,36 +296,6 @@ public partial class MainViewModel : ObservableObject
         WeakReferenceMessenger.Default.Send(new ImageChangesCountChangedMessage(0));
         _messagingService.AddInfo("All selections and settings were reset.", "Reset");
     }
-
-    // The Settings page's browse and back buttons.
-    [RelayCommand]
-    private async Task BrowseBackupDirectory()
-    {
-        var folder = await _folderPickerService.PickFolderAsync();
-        if (string.IsNullOrEmpty(folder)) return;
-        Settings.BackupDirectory = folder;
-        OnPropertyChanged(nameof(Settings));
-        await _settingsService.SaveAsync(Settings);
-    }
-
-    [RelayCommand]
-    private async Task BrowseSofficePath()
-    {
-        var picked = await FilePicker.Default.PickAsync(new PickOptions { PickerTitle = "Select soffice" });
-        if (picked == null) return;
-        Settings.SofficePathOverride = picked.FullPath;
-        OnPropertyChanged(nameof(Settings));
-        await _settingsService.SaveAsync(Settings);
-    }
-
-    [RelayCommand]
-    private async Task GoBack()
-    {
-        await _settingsService.SaveAsync(Settings);
-        await Shell.Current.GoToAsync("//MainPage");
-    }
-
-    public static void CopyToClipboard(string text) => _ = Clipboard.Default.SetTextAsync(text);
 
     /// <summary>
     /// Step 5: runs the text rows, image choices, options and PDF conversion over the ticked files.

@@ -3,8 +3,7 @@ using OOFindReplace.Desktop.ViewModels;
 namespace OOFindReplace.Desktop.Views
 {
     /// <summary>
-    /// OptionsPage's members that need MainViewModel; out of the compile until it comes with the
-    /// main-page issue.
+    /// OptionsPage's members that need MainViewModel.
     /// </summary>
     public partial class OptionsPage : TabbedPage
     {
