@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Dispatching;
 
 
 namespace OOFindReplace.Desktop.Models;
@@ -252,7 +251,7 @@ public class FindReplaceParameter : INotifyPropertyChanged
         get => _findUnderline;
         // Unlike the other setters, this raises its event on the main thread, after the setter has
         // already returned.
-        set { if (_findUnderline != value) { _findUnderline = value; BeginInvokeOnMainThread(() => OnPropertyChanged(nameof(FindUnderline))); } }
+        set { if (_findUnderline != value) { _findUnderline = value; MainThread.BeginInvokeOnMainThread(() => OnPropertyChanged(nameof(FindUnderline))); } }
     }
 
     public FormattingTriState FindBold
@@ -282,7 +281,7 @@ public class FindReplaceParameter : INotifyPropertyChanged
             // keep whatever colour was picked.
             if (SetProperty(ref _findFontColor, value) && value == FormattingTriState.Any)
             {
-                BeginInvokeOnMainThread(() => ActualFindFontColor = Colors.Black);
+                MainThread.BeginInvokeOnMainThread(() => ActualFindFontColor = Colors.Black);
             }
         }
     }
@@ -308,7 +307,7 @@ public class FindReplaceParameter : INotifyPropertyChanged
                 {
                     // The reset to white is queued to the main thread, and its setter recomputes
                     // the background again once it runs.
-                    BeginInvokeOnMainThread(() => ActualFindHighlightColor = Colors.White);
+                    MainThread.BeginInvokeOnMainThread(() => ActualFindHighlightColor = Colors.White);
                 }
             }
         }
@@ -418,7 +417,7 @@ public class FindReplaceParameter : INotifyPropertyChanged
         {
             if (SetProperty(ref _replaceFontColor, value) && value == FormattingTriState.Any)
             {
-                BeginInvokeOnMainThread(() => ActualReplaceFontColor = Colors.Black);
+                MainThread.BeginInvokeOnMainThread(() => ActualReplaceFontColor = Colors.Black);
             }
         }
     }
@@ -440,7 +439,7 @@ public class FindReplaceParameter : INotifyPropertyChanged
 
                 if (value == FormattingTriState.Any)
                 {
-                    BeginInvokeOnMainThread(() => ActualReplaceHighlightColor = Colors.White);
+                    MainThread.BeginInvokeOnMainThread(() => ActualReplaceHighlightColor = Colors.White);
                 }
             }
         }
@@ -613,20 +612,6 @@ public class FindReplaceParameter : INotifyPropertyChanged
                 ReplaceEntryBackgroundColor = ActualReplaceHighlightColor;
             }
         }
-    }
-
-    /// <summary>
-    /// Runs <paramref name="action"/> at once on the UI thread, else queues it there, as
-    /// MainThread.BeginInvokeOnMainThread does on a device (off one, MainThread has no implementation;
-    /// the app's dispatcher has).
-    /// </summary>
-    private static void BeginInvokeOnMainThread(Action action)
-    {
-        var dispatcher = Application.Current?.Dispatcher ?? Dispatcher.GetForCurrentThread();
-        if (dispatcher is { IsDispatchRequired: true })
-            dispatcher.Dispatch(action);
-        else
-            action();
     }
 
     public event PropertyChangedEventHandler? PropertyChanged;

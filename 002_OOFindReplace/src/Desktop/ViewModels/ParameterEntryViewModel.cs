@@ -31,7 +31,7 @@ public partial class ParameterEntryViewModel : ObservableObject
     private readonly AppStateService _appStateService;
     private readonly IFileSavePickerService _fileSavePickerService;
     private readonly IMessagingService _messagingService;
-    private bool _isLoaded;
+    private Task? _loading;
 
     public ObservableCollection<FindReplaceParameter> Parameters { get; } = new();
 
@@ -45,13 +45,12 @@ public partial class ParameterEntryViewModel : ObservableObject
 
     /// <summary>
     /// Takes the saved rows, or one empty row. Only the first call loads, so coming back from a
-    /// formatting page keeps the rows being edited.
+    /// formatting page keeps the rows being edited; a second caller waits for that load.
     /// </summary>
-    public async Task LoadAsync()
+    public Task LoadAsync() => _loading ??= LoadRowsAsync();
+
+    private async Task LoadRowsAsync()
     {
-        if (_isLoaded)
-            return;
-        _isLoaded = true;
         var state = await _appStateService.LoadStateAsync();
         foreach (var parameter in state?.FindReplaceParameters ?? [])
             Parameters.Add(parameter);

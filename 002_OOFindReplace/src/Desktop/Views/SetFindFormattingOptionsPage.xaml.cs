@@ -147,7 +147,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         base.OnAppearing();
         // Queued to run on the main thread after OnAppearing returns, so the picker is set after
         // the current layout pass, not during it.
-        Dispatcher.Dispatch(() =>
+        MainThread.BeginInvokeOnMainThread(() =>
         {
             // Nothing is reset when there is no parameter to edit; the picker then keeps whatever
             // its bindings produced.

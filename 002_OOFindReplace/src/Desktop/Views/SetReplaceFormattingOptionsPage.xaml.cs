@@ -32,7 +32,7 @@ public partial class SetReplaceFormattingOptionsPage : ContentPage
         // The list is filled and preselected on a later main-thread pass rather than inline;
         // ItemsSource is assigned before SelectedItem so the current style name can match an entry
         // in the list.
-        Dispatcher.Dispatch(() =>
+        MainThread.BeginInvokeOnMainThread(() =>
         {
             // Skipped when the page was built without a view model or nothing is being edited.
             if (_viewModel?.ParameterToEdit != null && StylePicker != null)
