@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace OOFindReplace.Desktop.Models;
@@ -158,4 +159,11 @@ public class ImageInfo : INotifyPropertyChanged
         ReplacementWidth = 0;
         ReplacementHeight = 0;
     }
+
+    /// <summary>
+    /// The library's copy of this image and the operation chosen for it, for the image processors
+    /// (their ImageInfo has the same stored properties).
+    /// </summary>
+    public DocumentProcessing.Models.ImageInfo ToProcessorImage() =>
+        JsonSerializer.Deserialize<DocumentProcessing.Models.ImageInfo>(JsonSerializer.SerializeToUtf8Bytes(this))!;
 }

@@ -8,12 +8,12 @@ namespace OOFindReplace.Desktop.Views;
 
 public partial class ImageFindReplacePage : ContentPage
 {
-    private void OnDocumentNamesClicked(object? sender, TappedEventArgs e)
+    internal void OnDocumentNamesClicked(object? sender, TappedEventArgs e)
     {
-        if (sender is not Label { BindingContext: ImageInfo imageInfo, Parent.BindingContext: ImageFindReplaceViewModel })
+        if (sender is not Label { BindingContext: ImageInfo imageInfo } || BindingContext is not ImageFindReplaceViewModel)
             return;
 
-        var documentNames = imageInfo.DocumentNames;
+        var documentNames = string.Join("\n", imageInfo.DocumentPaths);
         if (string.IsNullOrEmpty(documentNames))
             return;
 

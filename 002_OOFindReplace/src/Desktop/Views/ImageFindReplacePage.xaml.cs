@@ -7,6 +7,7 @@ public partial class ImageFindReplacePage : ContentPage
     private readonly ImageFindReplaceViewModel _viewModel;
     private double _originalWidth = -1;
     private double _originalHeight = -1;
+    private CollectionView ImagesCollectionView;
 
     public ImageFindReplacePage(ImageFindReplaceViewModel viewModel)
     {
@@ -17,6 +18,7 @@ public partial class ImageFindReplacePage : ContentPage
 
     protected override async void OnAppearing()
     {
+        base.OnAppearing();
         // Expand window on laptops
         var window = Microsoft.Maui.Controls.Application.Current?.MainPage?.Window;
         // The -1 sentinel is set only once, so the size saved is the one from before the first
@@ -30,8 +32,8 @@ public partial class ImageFindReplacePage : ContentPage
              window.Height = 900;
         }
 
-        // InitializeAsync runs only while the view model reports busy.
-        if (_viewModel.IsBusy)
+        // InitializeAsync runs unless an earlier run is still busy.
+        if (!_viewModel.IsBusy)
         {
              await _viewModel.InitializeAsync();
         }

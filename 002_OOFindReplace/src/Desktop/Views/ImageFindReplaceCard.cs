@@ -1,0 +1,27 @@
+namespace OOFindReplace.Desktop.Views;
+
+/// <summary>
+/// Loads the card of one picture (ImageFindReplacePage.xaml) for the page's item template; root is
+/// the page, whose resources the card uses.
+/// </summary>
+internal sealed class ImageTemplateLoader
+{
+    public ImageFindReplacePage root = null!;
+
+    public object LoadDataTemplate() => new ImageFindReplaceCard(root);
+}
+
+/// <summary>The card of one picture on ImageFindReplacePage.</summary>
+public partial class ImageFindReplaceCard : Border
+{
+    private readonly ImageFindReplacePage _page;
+
+    public ImageFindReplaceCard(ImageFindReplacePage page)
+    {
+        _page = page;
+        Resources.MergedDictionaries.Add(page.Resources);
+        InitializeComponent();
+    }
+
+    private void OnDocumentNamesClicked(object? sender, TappedEventArgs e) => _page.OnDocumentNamesClicked(sender, e);
+}
