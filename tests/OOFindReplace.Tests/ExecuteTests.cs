@@ -2,12 +2,13 @@ using System.Reflection;
 using System.Text;
 using HeadlessHost;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Hosting;
 using Microsoft.Maui.Storage;
 using OOFindReplace.Desktop.Enums;
 using OOFindReplace.Desktop.Models;
 using OOFindReplace.Desktop.Services;
 using OOFindReplace.Desktop.ViewModels;
-using OOFindReplace.DocumentProcessing.Factory;
+using OOFindReplace.Desktop.Views;
 using OOFindReplace.DocumentProcessing.Services;
 using ImageOperationType = OOFindReplace.DocumentProcessing.Models.ImageOperationType;
 using OOFindReplace.Services;
@@ -26,17 +27,21 @@ public class ExecuteTests
 
     public ExecuteTests() => Host.Install();
 
+    /// <summary>The app, started once as the start command starts it: splash, then the shell with MainPage.</summary>
+    private static readonly Lazy<Task<(MainViewModel, MauiApp)>> App = new(async () =>
+    {
+        var app = MauiProgram.CreateMauiApp();
+        var page = await Host.WaitForPageAsync(await Host.StartAsync(app), p => p is MainPage, TimeSpan.FromSeconds(60));
+        return ((MainViewModel)page!.BindingContext, app);
+    });
+
     private static async Task<(MainViewModel Main, IMessagingService Messages)> StartAsync()
     {
-        var services = new ServiceCollection()
-            .AddSingleton<ILicenseClientService, LicenseClientService>().AddSingleton<ITrialService, TrialService>()
-            .AddSingleton<AppStateService>().AddSingleton<ILoggingService, LoggingService>().AddSingleton<IMessagingService, MessagingService>()
-            .AddSingleton<DocumentProcessorFactory>().AddSingleton<ImageProcessorFactory>().AddSingleton<IWatermarkService, WatermarkService>()
-            .AddSingleton<OdfWatermarkService>().AddSingleton<AppSettingsService>().AddSingleton<IFolderPickerService, FolderPickerService>()
-            .AddSingleton<MainViewModel>().BuildServiceProvider();
-        var main = services.GetRequiredService<MainViewModel>();
-        await main.LoadAsync();
-        return (main, services.GetRequiredService<IMessagingService>());
+        var (main, app) = await App.Value;
+        var messages = app.Services.GetRequiredService<IMessagingService>();
+        await Host.Ui.InvokeAsync(messages.ClearMessages);
+        await main.LoadAsync();  // as the page does on appearing
+        return (main, messages);
     }
 
     /// <summary>in/a.odt and in/sub/b.odt, each "Before [red picture] after"; steps 1, 2 and 3 done as the user would.</summary>
@@ -134,5 +139,39 @@ public class ExecuteTests
         Assert.Contains(messages.Messages, m => m.Source == "Trial" && m.Message.Contains("trial period has expired"));
         Assert.StartsWith("Before", Text(Path.Combine(input, "a.odt")));
         Assert.Empty(Directory.GetDirectories((await new AppSettingsService().LoadAsync()).BackupDirectory));
+    }
+
+    [Fact]
+    public async Task TheRemovalOptionsSetOnTheirPageTakeEffectAtExecute()
+    {
+        var document = OdfTestDocument.Create("o.odt", OdfTestDocument.Content(
+            "<office:text><text:p>plain <text:span text:style-name=\"T1\">marked</text:span> <text:a xlink:href=\"https://x.example/\">link</text:a></text:p></office:text>",
+            "<style:style style:name=\"T1\" style:family=\"text\"><style:text-properties fo:color=\"#ff0000\" fo:background-color=\"#ffff00\"/></style:style>"),
+            OdfTestDocument.Styles(masterStyles: "<style:master-page style:name=\"Standard\"><style:header><text:p>Head</text:p></style:header><style:footer><text:p>Foot</text:p></style:footer></style:master-page>"));
+        await new AppStateService().SaveStateAsync(new AppState { IsOdtChecked = true, DestinationFolderPath = TestEnvironment.NewFolder("out") });
+        var (main, _) = await StartAsync();
+        Host.Dialogs.File(document);
+        await main.AddFilesCommand.ExecuteAsync(null);
+        var options = (await App.Value).Item2.Services.GetRequiredService<AdditionalOptionsViewModel>();
+        await options.Loading;
+        (options.RemoveWriterHeaders, options.RemoveWriterFooters, options.RemoveHighlightWriterAndImpress, options.RemoveFontColorWriterAndImpress, options.RemoveHyperlinksKeepText) = (true, true, true, true, true);
+        await options.SaveNowAsync();
+        try
+        {
+            await main.ExecuteCommand.ExecuteAsync(null);
+        }
+        finally
+        {
+            await new AppSettingsService().SaveAsync(new AppSettings());
+        }
+
+        var output = Path.Combine(main.DestinationFolderPath, "o.odt");
+        var (content, styles) = (OdfTestDocument.Read(output, "content.xml"), OdfTestDocument.Read(output, "styles.xml"));
+        Assert.Contains("plain marked link", System.Text.RegularExpressions.Regex.Replace(content, "<[^>]+>", ""));
+        Assert.DoesNotContain("text:a ", content);
+        Assert.DoesNotContain("fo:color", content);
+        Assert.DoesNotContain("fo:background-color", content);
+        Assert.DoesNotContain("Head", styles);
+        Assert.DoesNotContain("Foot", styles);
     }
 }

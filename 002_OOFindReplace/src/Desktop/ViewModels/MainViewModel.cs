@@ -33,6 +33,7 @@ public partial class MainViewModel : ObservableObject
     private readonly AppSettingsService _settingsService;
     private readonly IFolderPickerService _folderPickerService;
     private bool _loading;
+    private readonly SemaphoreSlim _saveLock = new(1, 1);
 
     [ObservableProperty] private bool isOdtChecked;
     [ObservableProperty] private bool isOdsChecked;
@@ -121,6 +122,20 @@ public partial class MainViewModel : ObservableObject
     /// Writes this page's part of the state over the latest saved copy, so the other pages' parts stay.
     /// </summary>
     public async Task SaveStateAsync()
+    {
+        // One save at a time: a change's save must not land after a later one with older values.
+        await _saveLock.WaitAsync();
+        try
+        {
+            await SaveStateCoreAsync();
+        }
+        finally
+        {
+            _saveLock.Release();
+        }
+    }
+
+    private async Task SaveStateCoreAsync()
     {
         var state = await _appStateService.LoadStateAsync() ?? new AppState();
         state.IsOdtChecked = IsOdtChecked;
@@ -462,7 +477,7 @@ public partial class MainViewModel : ObservableObject
     /// </summary>
     private DocumentProcessing.Models.ImageInfo ForDocument(ImageInfo image, bool trial)
     {
-        var operation = image.ToLibraryImageInfo();
+        var operation = image.ToProcessorImage();
         if (trial && operation.OperationType == ImageOperationType.ReplaceWithImage && operation.ReplacementImageData != null)
             operation.ReplacementImageData = _watermarkService.AddTrialWatermark(operation.ReplacementImageData, image.FileName);
         return operation;

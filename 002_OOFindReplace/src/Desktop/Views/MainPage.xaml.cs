@@ -64,5 +64,5 @@ public partial class MainPage : ContentPage
         await Navigation.PushModalAsync(new MainHelpPage());
 
     private async void OnOptionsClicked(object sender, EventArgs e) =>
-        await Shell.Current.GoToAsync("AdditionalOptionsPage");
+        await Navigation.PushModalAsync(Services.GetRequiredService<AdditionalOptionsPage>());
 }
