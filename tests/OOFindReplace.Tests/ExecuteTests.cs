@@ -35,17 +35,27 @@ public class ExecuteTests
         return ((MainViewModel)page!.BindingContext, app);
     });
 
+    /// <summary>A user's click: on the UI thread, where the page's bindings run.</summary>
+    private static Task Ui(Func<Task> click) => Host.Ui.InvokeAsync(click);
+
+    private static Task Ui(Action click) => Host.Ui.InvokeAsync(click);
+
     private static async Task<(MainViewModel Main, IMessagingService Messages)> StartAsync()
     {
         var (main, app) = await App.Value;
         var messages = app.Services.GetRequiredService<IMessagingService>();
         await Host.Ui.InvokeAsync(messages.ClearMessages);
-        await main.LoadAsync();  // as the page does on appearing
+        await Ui(async () =>
+        {
+            await main.Loading;  // the page's own load when it appeared
+            await main.LoadAsync();  // as the page does on appearing
+        });
+        Host.Dialogs.Clear();
         return (main, messages);
     }
 
     /// <summary>in/a.odt and in/sub/b.odt, each "Before [red picture] after"; steps 1, 2 and 3 done as the user would.</summary>
-    private static async Task<(MainViewModel Main, IMessagingService Messages, string In)> PrepareAsync(bool pdf = false)
+    private static async Task<(MainViewModel Main, IMessagingService Messages, string In)> PrepareAsync()
     {
         var input = TestEnvironment.NewFolder("in");
         Directory.CreateDirectory(Path.Combine(input, "sub"));
@@ -53,7 +63,6 @@ public class ExecuteTests
         File.Move(Build("odt", ("red.png", Red)), Path.Combine(input, "sub", "b.odt"));
         await new AppStateService().SaveStateAsync(new AppState
         {
-            ConvertToPdf = pdf,
             FindReplaceParameters = [new FindReplaceParameter { TextToFind = "before", TextToReplace = "First", ReplaceBold = FormattingTriState.Is }],
             ImageExtractionState = new ImageExtractionState
             {
@@ -66,24 +75,26 @@ public class ExecuteTests
         });
         await new AppSettingsService().SaveAsync(new AppSettings { BackupDirectory = TestEnvironment.NewFolder("backup") });
         var (main, messages) = await StartAsync();
-        main.IsOdtChecked = true;
-        main.SearchSubfolders = true;
         Host.Dialogs.Folder(input);
-        await main.AddFolderCommand.ExecuteAsync(null);
+        await Ui(() =>
+        {
+            (main.IsOdtChecked, main.SearchSubfolders) = (true, true);
+            return main.AddFolderCommand.ExecuteAsync(null);
+        });
         return (main, messages, input);
     }
 
     private static string Text(string package) => Content(Read(package)).Document.DocumentElement!.InnerText;
 
     [Fact]
-    public async Task ExecuteWritesBothDocumentsUnderTheDestinationWithTextFormattingWatermarkedPictureAndPdfs()
+    public async Task ExecuteWritesBothDocumentsUnderTheDestinationWithTextFormattingAndWatermarkedPicture()
     {
-        var (main, messages, input) = await PrepareAsync(pdf: true);
+        var (main, messages, input) = await PrepareAsync();
         var destination = TestEnvironment.NewFolder("out");
         Host.Dialogs.Folder(destination);
-        await main.BrowseDestinationCommand.ExecuteAsync(null);
+        await Ui(() => main.BrowseDestinationCommand.ExecuteAsync(null));
 
-        await main.ExecuteCommand.ExecuteAsync(null);
+        await Ui(() => main.ExecuteCommand.ExecuteAsync(null));
         await Host.Ui.InvokeAsync(() => { });  // the message log fills on the UI thread
 
         foreach (var output in new[] { Path.Combine(destination, "a.odt"), Path.Combine(destination, "sub", "b.odt") })
@@ -96,20 +107,18 @@ public class ExecuteTests
             var picture = content.SelectSingleNode("//draw:image/@xlink:href", ns)!.Value;
             Assert.NotEqual("Pictures/red.png", picture);
             Assert.NotEqual(Green.Length.ToString(), entries[picture]);  // watermarked in trial
-            var pdf = File.ReadAllText(Path.ChangeExtension(output, ".pdf"), Encoding.Latin1);
-            Assert.Contains("/Subtype/Image", pdf.Replace(" ", ""));  // the trial watermark; the document has no picture of its own left
         }
         Assert.Contains("Before", Text(Path.Combine(input, "a.odt")));
-        Assert.Contains(messages.Messages, m => m.Message.StartsWith("2 of 2 files processed, 0 failed; 2 text changes, 2 images changed, 2 PDFs made"));
+        Assert.Contains(messages.Messages, m => m.Message.StartsWith("2 of 2 files processed, 0 failed; 2 text changes, 2 images changed."));
     }
 
     [Fact]
     public async Task OverwriteReplacesTheOriginalsAfterBackingThemUp()
     {
         var (main, messages, input) = await PrepareAsync();
-        main.OverwriteOriginalDocs = true;
+        await Ui(() => main.OverwriteOriginalDocs = true);
 
-        await main.ExecuteCommand.ExecuteAsync(null);
+        await Ui(() => main.ExecuteCommand.ExecuteAsync(null));
         await Host.Ui.InvokeAsync(() => { });  // the message log fills on the UI thread
 
         Assert.StartsWith("First", Text(Path.Combine(input, "sub", "b.odt")));
@@ -122,13 +131,13 @@ public class ExecuteTests
     public async Task ExecuteAfterTheTrialHasExpiredSaysWhyAndChangesNothing()
     {
         var (main, messages, input) = await PrepareAsync();
-        main.OverwriteOriginalDocs = true;
+        await Ui(() => main.OverwriteOriginalDocs = true);
         var firstInstallKey = (string)typeof(LicenseClientService)
             .GetField("FirstInstallDateKey", BindingFlags.NonPublic | BindingFlags.Static)!.GetRawConstantValue()!;
         Preferences.Default.Set(firstInstallKey, DateTime.UtcNow.AddDays(-15).ToString("o"));
         try
         {
-            await main.ExecuteCommand.ExecuteAsync(null);
+            await Ui(() => main.ExecuteCommand.ExecuteAsync(null));
         await Host.Ui.InvokeAsync(() => { });  // the message log fills on the UI thread
         }
         finally
@@ -151,14 +160,14 @@ public class ExecuteTests
         await new AppStateService().SaveStateAsync(new AppState { IsOdtChecked = true, DestinationFolderPath = TestEnvironment.NewFolder("out") });
         var (main, _) = await StartAsync();
         Host.Dialogs.File(document);
-        await main.AddFilesCommand.ExecuteAsync(null);
+        await Ui(() => main.AddFilesCommand.ExecuteAsync(null));
         var options = (await App.Value).Item2.Services.GetRequiredService<AdditionalOptionsViewModel>();
         await options.Loading;
         (options.RemoveWriterHeaders, options.RemoveWriterFooters, options.RemoveHighlightWriterAndImpress, options.RemoveFontColorWriterAndImpress, options.RemoveHyperlinksKeepText) = (true, true, true, true, true);
         await options.SaveNowAsync();
         try
         {
-            await main.ExecuteCommand.ExecuteAsync(null);
+            await Ui(() => main.ExecuteCommand.ExecuteAsync(null));
         }
         finally
         {
@@ -173,5 +182,23 @@ public class ExecuteTests
         Assert.DoesNotContain("fo:background-color", content);
         Assert.DoesNotContain("Head", styles);
         Assert.DoesNotContain("Foot", styles);
+    }
+
+    [Fact]
+    public async Task ConvertToPdfMakesThePdfFromTheWatermarkedCopyInTrial()
+    {
+        var document = OdfTestDocument.Create("p.odt", OdfTestDocument.Content("<office:text><text:p>Page text</text:p></office:text>"),
+            OdfTestDocument.Styles(masterStyles: "<style:master-page style:name=\"Standard\" style:page-layout-name=\"pm1\"/>",
+                automaticStyles: "<style:page-layout style:name=\"pm1\"><style:page-layout-properties fo:page-width=\"8.5in\" fo:page-height=\"11in\"/></style:page-layout>"));
+        await new AppStateService().SaveStateAsync(new AppState { IsOdtChecked = true, ConvertToPdf = true, DestinationFolderPath = TestEnvironment.NewFolder("out") });
+        var (main, messages) = await StartAsync();
+        Host.Dialogs.File(document);
+        await Ui(() => main.AddFilesCommand.ExecuteAsync(null));
+
+        await Ui(() => main.ExecuteCommand.ExecuteAsync(null));
+
+        var pdf = File.ReadAllText(Path.Combine(main.DestinationFolderPath, "p.pdf"), Encoding.Latin1).Replace(" ", "");
+        Assert.Contains("/Subtype/Image", pdf);  // the page's watermark: the document has no picture
+        Assert.DoesNotContain(OdfTestDocument.Read(Path.Combine(main.DestinationFolderPath, "p.odt"), "styles.xml"), "OOFR_TRIAL_WM");
     }
 }

@@ -34,6 +34,8 @@ public partial class MainViewModel : ObservableObject
     private readonly IFolderPickerService _folderPickerService;
     private bool _loading;
     private readonly SemaphoreSlim _saveLock = new(1, 1);
+    private int _changes;
+    private int _pendingSaves;
 
     [ObservableProperty] private bool isOdtChecked;
     [ObservableProperty] private bool isOdsChecked;
@@ -85,12 +87,23 @@ public partial class MainViewModel : ObservableObject
     public ObservableCollection<AppMessage> Messages => _messagingService.Messages;
 
     /// <summary>
+    /// The last load started; the page starts one each time it appears.
+    /// </summary>
+    public Task Loading { get; private set; } = Task.CompletedTask;
+
+    /// <summary>
     /// Reads the saved state and settings again (the other pages write their parts of the state).
     /// </summary>
-    public async Task LoadAsync()
+    public Task LoadAsync() => Loading = LoadCoreAsync();
+
+    private async Task LoadCoreAsync()
     {
+        var changes = _changes;
         var state = await _appStateService.LoadStateAsync() ?? new AppState();
         Settings = await _settingsService.LoadAsync();
+        // A choice made while the state was being read, or not saved yet, is newer than what was read.
+        if (changes != _changes || _pendingSaves > 0)
+            return;
         _loading = true;
         try
         {
@@ -123,6 +136,7 @@ public partial class MainViewModel : ObservableObject
     /// </summary>
     public async Task SaveStateAsync()
     {
+        Interlocked.Increment(ref _changes);
         // One save at a time: a change's save must not land after a later one with older values.
         await _saveLock.WaitAsync();
         try

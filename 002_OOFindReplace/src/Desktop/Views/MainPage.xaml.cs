@@ -12,6 +12,7 @@ public partial class MainPage : ContentPage
 {
     private readonly MainViewModel _viewModel;
     private LoadingPage? _loadingPage;
+    private bool _backFromLoadingPage;
 
     public MainPage(MainViewModel viewModel)
     {
@@ -27,6 +28,12 @@ public partial class MainPage : ContentPage
     protected override async void OnAppearing()
     {
         base.OnAppearing();
+        // Nothing else changed the state while the run's progress was shown.
+        if (_backFromLoadingPage)
+        {
+            _backFromLoadingPage = false;
+            return;
+        }
         await _viewModel.LoadAsync();
     }
 
@@ -45,6 +52,7 @@ public partial class MainPage : ContentPage
         else if (!_viewModel.IsBusy && _loadingPage != null)
         {
             _loadingPage = null;
+            _backFromLoadingPage = true;
             await Navigation.PopModalAsync();
         }
     }
