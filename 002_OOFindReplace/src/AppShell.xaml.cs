@@ -14,11 +14,10 @@ namespace OOFindReplace
             Routing.RegisterRoute("ActivationPage", typeof(OOFindReplace.Desktop.Views.ActivationPage));
             // Pages registered here are reached by pushing a route name. MainPage and OptionsPage
             // are not listed because the shell markup already defines them as routes.
-            // The pages below are looked up by name: they come with their view models.
-            Routing.RegisterRoute("ParameterEntryPage", Type.GetType("OOFindReplace.Desktop.Views.ParameterEntryPage")!);
-            Routing.RegisterRoute("SetFindFormattingOptionsPage", Type.GetType("OOFindReplace.Desktop.Views.SetFindFormattingOptionsPage")!);
-            Routing.RegisterRoute("SetReplaceFormattingOptionsPage", Type.GetType("OOFindReplace.Desktop.Views.SetReplaceFormattingOptionsPage")!);
-            Routing.RegisterRoute("ImageFindReplacePage", Type.GetType("OOFindReplace.Desktop.Views.ImageFindReplacePage")!);
+            Routing.RegisterRoute("ParameterEntryPage", typeof(OOFindReplace.Desktop.Views.ParameterEntryPage));
+            Routing.RegisterRoute("SetFindFormattingOptionsPage", typeof(OOFindReplace.Desktop.Views.SetFindFormattingOptionsPage));
+            Routing.RegisterRoute("SetReplaceFormattingOptionsPage", typeof(OOFindReplace.Desktop.Views.SetReplaceFormattingOptionsPage));
+            Routing.RegisterRoute("ImageFindReplacePage", typeof(OOFindReplace.Desktop.Views.ImageFindReplacePage));
         }
     }
 }

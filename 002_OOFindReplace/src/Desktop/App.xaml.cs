@@ -98,7 +98,7 @@ public partial class App : Application
             }
 
             // Create and push MainPage without animation for faster load
-            var mainPage = services.GetService(Type.GetType("OOFindReplace.Desktop.Views.MainPage")!) as Page;
+            var mainPage = services.GetService<Views.MainPage>();
             if (mainPage != null)
             {
                 // The splash page remains the navigation root, so the main page is pushed on top
