@@ -11,13 +11,6 @@ public class ImageProcessorTests
 {
     private static readonly byte[] Red = Png(3, 2, 255, 0, 0), Blue = Png(2, 2, 0, 0, 255);
 
-    // ExtractImages lives in the text processors' base class; this runs it without a text job.
-    private sealed class Extractor(string path) : OODocumentProcessor(path, path, false, "", "", null, null!)
-    {
-        protected override Task ProcessXmlFiles() => Task.CompletedTask;
-        protected override Task ValidateOutput() => Task.CompletedTask;
-    }
-
     private static async Task<(Dictionary<string, string> Entries, IImageProcessor Processor)> Run(string source, ImageInfo operation)
     {
         var output = Path.ChangeExtension(source, ".out" + Path.GetExtension(source));
@@ -29,7 +22,8 @@ public class ImageProcessorTests
     [Fact]
     public async Task ExtractionListsEachPictureOnceWithItsSize()
     {
-        using var extractor = new Extractor(Build("odt", ("red.png", Red), ("blue.png", Blue)));
+        var source = Build("odt", ("red.png", Red), ("blue.png", Blue));
+        using var extractor = new DocumentProcessorFactory(null!).CreateProcessor(source, source, false, null!, []);
 
         var images = await extractor.ExtractImages();
 
