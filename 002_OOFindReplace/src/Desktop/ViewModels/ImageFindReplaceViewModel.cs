@@ -6,6 +6,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using OOFindReplace.Desktop.Messages;
 using OOFindReplace.Desktop.Models;
 using OOFindReplace.Desktop.Services;
+using OOFindReplace.Desktop.Views;
 using OOFindReplace.DocumentProcessing.Factory;
 using ProcessingProgress = OOFindReplace.DocumentProcessing.Models.ProcessingProgress;
 using TextReplacement = OOFindReplace.DocumentProcessing.Models.TextReplacement;
@@ -187,14 +188,14 @@ public partial class ImageFindReplaceViewModel : ObservableObject
     private async Task ShowImageDetailAsync(ImageInfo image)
     {
         ImageNavigationService.SetSelectedImage(image);
-        await GoToAsync("ImageDetailPage");
+        await GoToAsync(nameof(ImageDetailPage));
     }
 
     [RelayCommand]
     private async Task ShowImageOptionsAsync(ImageInfo image)
     {
         ImageNavigationService.SetSelectedImage(image);
-        await GoToAsync("ImageReplacementOptionsPage");
+        await GoToAsync(nameof(ImageReplacementOptionsPage));
     }
 
     [RelayCommand]

@@ -9,6 +9,7 @@ using OOFindReplace.Desktop.Services;
 using OOFindReplace.DocumentProcessing.Factory;
 using OOFindReplace.DocumentProcessing.Models;
 using OOFindReplace.DocumentProcessing.Services;
+using OOFindReplace.Desktop.Views;
 using ImageInfo = OOFindReplace.Desktop.Models.ImageInfo;
 
 namespace OOFindReplace.Desktop.ViewModels;
@@ -292,13 +293,13 @@ public partial class MainViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private Task ReviewFiles() => Shell.Current.GoToAsync("ReviewFilesPage");
+    private Task ReviewFiles() => Shell.Current.GoToAsync(nameof(ReviewFilesPage));
 
     [RelayCommand]
-    private Task OpenTextFindReplace() => Shell.Current.GoToAsync("ParameterEntryPage");
+    private Task OpenTextFindReplace() => Shell.Current.GoToAsync(nameof(ParameterEntryPage));
 
     [RelayCommand]
-    private Task OpenImageFindReplace() => Shell.Current.GoToAsync("ImageFindReplacePage");
+    private Task OpenImageFindReplace() => Shell.Current.GoToAsync(nameof(ImageFindReplacePage));
 
     [RelayCommand]
     private void ToggleConvertToPdf() => ConvertToPdf = !ConvertToPdf;
