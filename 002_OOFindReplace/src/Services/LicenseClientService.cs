@@ -353,7 +353,7 @@ namespace OOFindReplace.Services
                 }
 
                 var hardwareId = GetHardwareId();
-                GetMessagingService()?.AddInfo($"Deactivating license for hardware: {hardwareId[..Math.Min(8, hardwareId.Length)]}...", "License");
+                GetMessagingService()?.AddInfo($"Deactivating license for hardware: {hardwareId.Substring(0, 8)}...", "License");
 
                 var result = await _client.DeactivateSmartAsync(licenseData.ActivationKey, hardwareId, ProductName);
 
