@@ -377,8 +377,11 @@ public partial class MainViewModel : ObservableObject
         Settings = await _settingsService.LoadAsync();
         var trial = !(await _trialService.GetTrialStatusAsync()).IsLicensed;
         var rows = state.FindReplaceParameters.Where(p => !string.IsNullOrEmpty(p.TextToFind)).ToList();
-        var fileNameRows = rows.Where(p => p.FileName).ToList();
-        var images = state.ImageExtractionState.ExtractedImages.Where(i => i.OperationType != ImageOperationType.None).ToList();
+        // Mapped once for all files; a replacement picture is watermarked once, however many documents hold it.
+        var replacements = rows.ToTextReplacements();
+        var fileNameReplacements = rows.Where(p => p.FileName).ToTextReplacements();
+        var images = state.ImageExtractionState.ExtractedImages.Where(i => i.OperationType != ImageOperationType.None)
+            .Select(i => (i.DocumentPaths, Operation: ForDocument(i, trial))).ToList();
         var soffice = state.ConvertToPdf ? FindSoffice() : null;
         if (state.ConvertToPdf && soffice == null)
             _messagingService.AddError("Convert To PDF: soffice was not found; set its path in Settings.", Source);
@@ -396,8 +399,7 @@ public partial class MainViewModel : ObservableObject
             var watch = Stopwatch.StartNew();
             try
             {
-                var outputPath = OutputPathFor(file, state, fileNameRows);
-                var replacements = rows.Select(p => p.ToTextReplacement()).ToList();
+                var outputPath = OutputPathFor(file, state, fileNameReplacements);
                 using (var processor = _processorFactory.CreateProcessor(file.FullPath, outputPath, state.OverwriteOriginalDocs,
                            new Progress<ProcessingProgress>(), replacements))
                 {
@@ -407,8 +409,7 @@ public partial class MainViewModel : ObservableObject
                         _messagingService.AddWarning($"{file.FileName}: {message}", Source);
                     var changes = processor.ChangesMade;
 
-                    var operations = images.Where(i => i.DocumentPaths.Contains(file.FullPath))
-                        .Select(i => ForDocument(i, trial)).ToList();
+                    var operations = images.Where(i => i.DocumentPaths.Contains(file.FullPath)).Select(i => i.Operation).ToList();
                     var imagesDone = 0;
                     if (operations.Count > 0)
                     {
@@ -471,7 +472,7 @@ public partial class MainViewModel : ObservableObject
     /// The original, or the destination (with the input's subfolders when asked) under the name the
     /// File Name rows give.
     /// </summary>
-    private static string OutputPathFor(CustomFileInfo file, AppState state, List<FindReplaceParameter> fileNameRows)
+    private static string OutputPathFor(CustomFileInfo file, AppState state, List<TextReplacement> fileNameReplacements)
     {
         if (state.OverwriteOriginalDocs)
             return file.FullPath;
@@ -479,11 +480,8 @@ public partial class MainViewModel : ObservableObject
             ? Path.Combine(state.DestinationFolderPath, Path.GetRelativePath(file.SourceFolderPath, file.DirectoryPath))
             : state.DestinationFolderPath;
         var name = Path.GetFileNameWithoutExtension(file.FileName);
-        foreach (var row in fileNameRows)
-        {
-            var replacement = row.ToTextReplacement();
-            name = replacement.GetRegex().Replace(name, m => replacement.ProcessReplacementText(m, row.TextToReplace));
-        }
+        foreach (var replacement in fileNameReplacements)
+            name = replacement.GetRegex().Replace(name, m => replacement.ProcessReplacementText(m, replacement.ReplacementText));
         return Path.GetFullPath(Path.Combine(folder, name + Path.GetExtension(file.FileName)));
     }
 
