@@ -1,12 +1,14 @@
 // Stands in for the Windows platform that hosts the app (WinUI's app host): the UI thread and its
-// dispatcher, the animation manager, the application and window handlers, the Essentials services
-// and the OS dialogs. No window is drawn. The start program and the tests call it.
+// dispatcher, the animation manager, the application and window handlers, the Essentials services,
+// the OS dialogs and the alerts and prompts the pages show. No window is drawn. The start program
+// and the tests call it.
 using System.Reflection;
 using Microsoft.Maui;
 using Microsoft.Maui.Animations;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Handlers;
@@ -29,7 +31,7 @@ public static class Host
     /// <summary>Where Preferences, SecureStorage and FileSystem keep their files: $OOFR_DATA, else ~/.oofindreplace.</summary>
     public static string DataFolder { get; private set; } = "";
 
-    /// <summary>Answers for the next file, folder and save dialogs.</summary>
+    /// <summary>Answers for the next file, folder and save dialogs, alerts and prompts.</summary>
     public static DialogAnswers Dialogs { get; } = new();
 
     /// <summary>The addresses the app asked to open (web pages, mail, files).</summary>
@@ -81,6 +83,7 @@ public static class Host
             var context = new MauiContext(new HostServices(services));
             var application = services.GetRequiredService<IApplication>();
             application.Handler = WithContext(new HeadlessApplicationHandler(), context);
+            ((Application)application).PageAppearing += (_, page) => Shown(page);
 
             var window = application.CreateWindow(new ActivationState(context));
             window.Handler = WithContext(new HeadlessWindowHandler(), context);
@@ -125,6 +128,22 @@ public static class Host
         return handler;
     }
 
+    private static readonly PropertyInfo PlatformEnabled =
+        typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!;
+    private static readonly PropertyInfo AlertManager = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!;
+
+    /// <summary>
+    /// A page shown is platform-enabled, as its platform view makes it, and its window takes its
+    /// alerts (the window subscribes again whenever its page changed).
+    /// </summary>
+    private static void Shown(Page page)
+    {
+        PlatformEnabled.SetValue(page, true);
+        if (page.Window is { } window && AlertManager.GetValue(window) is { } alerts
+            && alerts.GetType().GetProperty("Subscription")!.GetValue(alerts) == null)
+            alerts.GetType().GetMethod("Subscribe", Type.EmptyTypes)!.Invoke(alerts, null);
+    }
+
     // MainThread keeps its implementation in an internal field, set by the platform code.
     private static void SetMainThread(UiDispatcher ui)
     {
@@ -139,13 +158,27 @@ public static class Host
         holder.GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)!
             .Invoke(null, [implementation]);
 
-    /// <summary>The app's services, with the platform's own UI dispatcher and animation manager.</summary>
-    private sealed class HostServices(IServiceProvider services) : IServiceProvider
+    /// <summary>
+    /// The app's services, with the platform's own UI dispatcher, animation manager and the window's
+    /// alert and prompt dialogs (the keys under which MAUI's windows look them up).
+    /// </summary>
+    private sealed class HostServices(IServiceProvider services) : IKeyedServiceProvider
     {
+        private readonly Func<Page, AlertArguments, Task<bool>> _alert = Dialogs.AnswerAlert;
+        private readonly Func<Page, PromptArguments, Task<string>> _prompt = Dialogs.AnswerPrompt;
+
         public object? GetService(Type serviceType) =>
             serviceType == typeof(IDispatcher) ? Ui
             : serviceType == typeof(IAnimationManager) ? Animations
             : services.GetService(serviceType);
+
+        public object? GetKeyedService(Type serviceType, object? serviceKey) =>
+            serviceKey as string == "Microsoft.Maui.Controls.DisplayAlert" && serviceType == _alert.GetType() ? _alert
+            : serviceKey as string == "Microsoft.Maui.Controls.DisplayPrompt" && serviceType == _prompt.GetType() ? _prompt
+            : (services as IKeyedServiceProvider)?.GetKeyedService(serviceType, serviceKey);
+
+        public object GetRequiredKeyedService(Type serviceType, object? serviceKey) =>
+            GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException($"No service for type '{serviceType}' has been registered.");
     }
 }
 

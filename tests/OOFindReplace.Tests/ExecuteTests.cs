@@ -2,6 +2,8 @@ using System.Reflection;
 using System.Text;
 using HeadlessHost;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
 using Microsoft.Maui.Storage;
 using OOFindReplace.Desktop.Enums;
@@ -40,9 +42,10 @@ public class ExecuteTests
 
     private static Task Ui(Action click) => Host.Ui.InvokeAsync(click);
 
-    private static async Task<(MainViewModel Main, IMessagingService Messages)> StartAsync()
+    internal static async Task<(MainViewModel Main, IMessagingService Messages)> StartAsync()
     {
         var (main, app) = await App.Value;
+        Application.Current = (Application)app.Services.GetRequiredService<IApplication>();  // other tests start their own
         var messages = app.Services.GetRequiredService<IMessagingService>();
         await Host.Ui.InvokeAsync(messages.ClearMessages);
         await Ui(async () =>
@@ -55,7 +58,7 @@ public class ExecuteTests
     }
 
     /// <summary>in/a.odt and in/sub/b.odt, each "Before [red picture] after"; steps 1, 2 and 3 done as the user would.</summary>
-    private static async Task<(MainViewModel Main, IMessagingService Messages, string In)> PrepareAsync()
+    internal static async Task<(MainViewModel Main, IMessagingService Messages, string In)> PrepareAsync()
     {
         var input = TestEnvironment.NewFolder("in");
         Directory.CreateDirectory(Path.Combine(input, "sub"));
@@ -84,7 +87,7 @@ public class ExecuteTests
         return (main, messages, input);
     }
 
-    private static string Text(string package) => Content(Read(package)).Document.DocumentElement!.InnerText;
+    internal static string Text(string package) => Content(Read(package)).Document.DocumentElement!.InnerText;
 
     [Fact]
     public async Task ExecuteWritesBothDocumentsUnderTheDestinationWithTextFormattingAndWatermarkedPicture()

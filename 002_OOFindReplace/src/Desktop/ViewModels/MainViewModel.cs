@@ -88,6 +88,15 @@ public partial class MainViewModel : ObservableObject
     public ObservableCollection<AppMessage> Messages => _messagingService.Messages;
 
     /// <summary>
+    /// The Settings page's settings become these, and its bindings over this view model read them again.
+    /// </summary>
+    public void UseSettings(AppSettings settings)
+    {
+        Settings = settings;
+        OnPropertyChanged(nameof(Settings));
+    }
+
+    /// <summary>
     /// The last load started; the page starts one each time it appears.
     /// </summary>
     public Task Loading { get; private set; } = Task.CompletedTask;
@@ -382,7 +391,7 @@ public partial class MainViewModel : ObservableObject
         var fileNameReplacements = rows.Where(p => p.FileName).ToTextReplacements();
         var images = state.ImageExtractionState.ExtractedImages.Where(i => i.OperationType != ImageOperationType.None)
             .Select(i => (i.DocumentPaths, Operation: ForDocument(i, trial))).ToList();
-        var soffice = state.ConvertToPdf ? FindSoffice() : null;
+        var soffice = state.ConvertToPdf ? FindSoffice(Settings) : null;
         if (state.ConvertToPdf && soffice == null)
             _messagingService.AddError("Convert To PDF: soffice was not found; set its path in Settings.", Source);
 
@@ -514,10 +523,10 @@ public partial class MainViewModel : ObservableObject
     /// <summary>
     /// The settings' soffice path, else soffice on the PATH or in the usual install folders.
     /// </summary>
-    private string? FindSoffice()
+    internal static string? FindSoffice(AppSettings settings)
     {
-        if (!string.IsNullOrWhiteSpace(Settings.SofficePathOverride) && File.Exists(Settings.SofficePathOverride))
-            return Settings.SofficePathOverride;
+        if (!string.IsNullOrWhiteSpace(settings.SofficePathOverride) && File.Exists(settings.SofficePathOverride))
+            return settings.SofficePathOverride;
         var names = OperatingSystem.IsWindows() ? new[] { "soffice.exe", "soffice.com" } : new[] { "soffice", "libreoffice" };
         var folders = (Environment.GetEnvironmentVariable("PATH") ?? string.Empty).Split(Path.PathSeparator)
             .Concat(OperatingSystem.IsWindows()

@@ -65,8 +65,9 @@ public partial class MainPage : ContentPage
     private async void OnLicenseClicked(object sender, EventArgs e) =>
         await Navigation.PushModalAsync(Services.GetRequiredService<ActivationPage>());
 
+    // Modal, as the page's Back button expects: Shell refuses a TabbedPage as a shell item's content.
     private async void OnSettingsClicked(object sender, EventArgs e) =>
-        await Shell.Current.GoToAsync("//OptionsPage");
+        await Navigation.PushModalAsync(Services.GetRequiredService<OptionsPage>());
 
     private async void OnHelpClicked(object sender, EventArgs e) =>
         await Navigation.PushModalAsync(new MainHelpPage());

@@ -334,6 +334,22 @@ namespace OOFindReplace.Desktop.Views
                 }
             };
 
+            var websiteButton = new Button { Text = "Website", Style = linkButtonStyle };
+            websiteButton.Clicked += OnWebsiteClicked;
+            var supportButton = new Button { Text = "Contact Support", Style = linkButtonStyle };
+            supportButton.Clicked += OnSupportClicked;
+            var licenseInfoButton = new Button { Text = "License Information", Style = linkButtonStyle };
+            licenseInfoButton.Clicked += OnLicenseInfoClicked;
+            var checkLicenseButton = new Button { Text = "Check License Status", Style = linkButtonStyle };
+            checkLicenseButton.Clicked += OnCheckLicenseStatusClicked;
+
+            var linksLayout = new HorizontalStackLayout
+            {
+                Spacing = 20,
+                HorizontalOptions = LayoutOptions.Center,
+                Children = { websiteButton, supportButton, licenseInfoButton, checkLicenseButton }
+            };
+
             var contentLayout = new VerticalStackLayout
             {
                 Padding = new Thickness(20),
@@ -369,6 +385,7 @@ namespace OOFindReplace.Desktop.Views
                         MaximumWidthRequest = 400
                     },
                     systemInfoBorder,
+                    linksLayout,
                     new Label
                     {
                         Text = "© 2025 Contoso, LLC. All rights reserved.",

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using OOFindReplace.Desktop.ViewModels;
 
 namespace OOFindReplace.Desktop.Views
@@ -19,7 +20,19 @@ namespace OOFindReplace.Desktop.Views
         public OptionsPage(MainViewModel viewModel) : this()
         {
             _viewModel = viewModel;
+            viewModel.UseSettings(Settings);
             BindingContext = viewModel;
+        }
+
+        /// <summary>
+        /// The page's handlers change its own Settings; the bindings read the view model's, so the
+        /// view model is given the page's settings each time they change.
+        /// </summary>
+        protected override void OnPropertyChanged([CallerMemberName] string? propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == nameof(Settings))
+                _viewModel?.UseSettings(Settings);
         }
     }
 }

@@ -2,6 +2,7 @@ using OOFindReplace.DocumentProcessing.Base;
 using OOFindReplace.DocumentProcessing.Services;
 using OOFindReplace.Desktop.Models;
 using OOFindReplace.Desktop.Services;
+using OOFindReplace.Desktop.ViewModels;
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Text;
@@ -30,7 +31,7 @@ public partial class OptionsPage : TabbedPage
     {
     }
 
-    public OptionsPage(IMessagingService messagingService, AppSettingsService settingsService)
+    private OptionsPage(IMessagingService messagingService, AppSettingsService settingsService)
     {
         _messagingService = messagingService;
         _settingsService = settingsService;
@@ -186,6 +187,9 @@ public partial class OptionsPage : TabbedPage
     private async Task LoadSettingsAsync()
     {
         Settings = await _settingsService.LoadAsync();
+        Settings.IsLibreOfficeInstalled = MainViewModel.FindSoffice(Settings) != null;
+        Settings.IsApacheOpenOfficeInstalled = new[] { @"C:\Program Files\OpenOffice 4\program\soffice.exe", @"C:\Program Files (x86)\OpenOffice 4\program\soffice.exe",
+            "/opt/openoffice4/program/soffice", "/Applications/OpenOffice.app/Contents/MacOS/soffice" }.Any(File.Exists);
         OnPropertyChanged(nameof(Settings));
     }
     
