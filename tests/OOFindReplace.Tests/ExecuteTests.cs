@@ -2,6 +2,7 @@ using System.Reflection;
 using System.Text;
 using HeadlessHost;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
 using Microsoft.Maui.Storage;
 using OOFindReplace.Desktop.Enums;
@@ -110,6 +111,40 @@ public class ExecuteTests
         }
         Assert.Contains("Before", Text(Path.Combine(input, "a.odt")));
         Assert.Contains(messages.Messages, m => m.Message.StartsWith("2 of 2 files processed, 0 failed; 2 text changes, 2 images changed."));
+    }
+
+    [Fact]
+    public async Task AnImageChoiceOutlivesTheDetailPageAndReachesExecute()
+    {
+        var (main, messages, input) = await PrepareAsync();
+        await Ui(() => main.OverwriteOriginalDocs = true);
+        var window = await Host.Ui.InvokeAsync(() => Application.Current!.Windows[0]);
+        async Task<T> Shown<T>() => (T)(await Host.WaitForPageAsync(window, p => p.BindingContext is T, TimeSpan.FromSeconds(30)))!.BindingContext;
+
+        await Ui(() => main.OpenImageFindReplaceCommand.ExecuteAsync(null));
+        var images = await Shown<ImageFindReplaceViewModel>();
+        await Ui(async () =>
+        {
+            for (int wait = 0; wait < 500 && !images.IsExtractingComplete; wait++)
+                await Task.Delay(20);
+            images.ExtractedImages.Single().IsSelected = true;
+            images.RemoveSelectedImagesCommand.Execute(null);
+            await images.ShowImageDetailCommand.ExecuteAsync(images.ExtractedImages[0]);
+        });
+        await Ui((await Shown<ImageDetailViewModel>()).SaveAndReturnAsync);
+        await Shown<ImageFindReplaceViewModel>();
+        await Ui(async () =>
+        {
+            for (int wait = 0; wait < 500 && images.IsBusy; wait++)
+                await Task.Delay(20);
+            await images.SaveAndCloseCommand.ExecuteAsync(null);
+            await main.Loading;
+            await main.ExecuteCommand.ExecuteAsync(null);
+        });
+        await Host.Ui.InvokeAsync(() => { });  // the message log fills on the UI thread
+
+        Assert.DoesNotContain("draw:image", Read(Path.Combine(input, "sub", "b.odt"))["content.xml"]);
+        Assert.Contains(messages.Messages, m => m.Message.Contains("2 images changed"));
     }
 
     [Fact]

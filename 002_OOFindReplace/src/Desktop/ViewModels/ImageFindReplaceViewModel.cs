@@ -59,8 +59,9 @@ public partial class ImageFindReplaceViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Lists the pictures of the selected files: from the saved extraction while none of the files
-    /// changed since, else extracted again through the library's processors.
+    /// Lists the pictures of the selected files: the list already shown, with its choices, on a later
+    /// appearance, else the saved extraction while none of the files changed since, else extracted
+    /// again through the library's processors.
     /// </summary>
     public async Task InitializeAsync()
     {
@@ -70,6 +71,8 @@ public partial class ImageFindReplaceViewModel : ObservableObject
         {
             var state = await _appStateService.LoadStateAsync() ?? new AppState();
             var files = state.SelectedFiles.Where(f => f.IsSelected).Select(f => f.FullPath).ToList();
+            if (_extraction?.NeedsReExtraction(files) == false)
+                return;
             _extraction = state.ImageExtractionState;
             if (_extraction.NeedsReExtraction(files))
             {
