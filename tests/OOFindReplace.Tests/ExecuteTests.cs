@@ -185,6 +185,32 @@ public class ExecuteTests
     }
 
     [Fact]
+    public async Task ARowWithEmptyTextToFindAndInHighlightColorReplacesEachHighlightedStretch()
+    {
+        var document = OdfTestDocument.Create("h.odt", OdfTestDocument.Content(
+            "<office:text><text:p>keep <text:span text:style-name=\"T1\">mark</text:span><text:span text:style-name=\"T2\">ed</text:span> keep <text:span text:style-name=\"T1\">this</text:span></text:p></office:text>",
+            "<style:style style:name=\"T1\" style:family=\"text\"><style:text-properties fo:background-color=\"#ffff00\"/></style:style>" +
+            "<style:style style:name=\"T2\" style:family=\"text\"><style:text-properties fo:background-color=\"#ffff00\" fo:font-weight=\"bold\"/></style:style>"));
+        await new AppStateService().SaveStateAsync(new AppState
+        {
+            IsOdtChecked = true, DestinationFolderPath = TestEnvironment.NewFolder("out"),
+            FindReplaceParameters = [new FindReplaceParameter(), new FindReplaceParameter
+                { TextToReplace = "X", FindHighlightColor = FormattingTriState.Is, ActualFindHighlightColor = Microsoft.Maui.Graphics.Colors.Yellow }],
+        });
+        var (main, messages) = await StartAsync();
+        Host.Dialogs.File(document);
+        await Ui(() => main.AddFilesCommand.ExecuteAsync(null));
+
+        await Ui(() => main.ExecuteCommand.ExecuteAsync(null));
+        await Host.Ui.InvokeAsync(() => { });  // the message log fills on the UI thread
+
+        Assert.Equal(1, main.FindReplaceCount);  // the empty row is skipped
+        var content = OdfTestDocument.Read(Path.Combine(main.DestinationFolderPath, "h.odt"), "content.xml");
+        Assert.Contains("keep X keep X", System.Text.RegularExpressions.Regex.Replace(content, "<[^>]+>", ""));
+        Assert.Contains(messages.Messages, m => m.Message.StartsWith("1 of 1 files processed, 0 failed; 2 text changes"));
+    }
+
+    [Fact]
     public async Task ConvertToPdfMakesThePdfFromTheWatermarkedCopyInTrial()
     {
         var document = OdfTestDocument.Create("p.odt", OdfTestDocument.Content("<office:text><text:p>Page text</text:p></office:text>"),

@@ -155,7 +155,7 @@ public class ParameterEntryTests
         using (var workbook = new XLWorkbook())
         {
             var sheet = workbook.AddWorksheet("Rules");
-            sheet.Cell(1, 1).Value = "Find";
+            sheet.Cell(1, 1).Value = " text to FIND ";
             sheet.Cell(2, 1).Value = "f";
             sheet.Cell(2, 2).Value = 42;
             sheet.Cell(2, 7).Value = false;
@@ -180,5 +180,17 @@ public class ParameterEntryTests
         Assert.Equal((false, true, true, true), (rows[0].SearchBody, rows[0].SearchHeader, rows[0].FileName, rows[0].FollowCase));
         Assert.Equal((true, false), (rows[1].SearchBody, rows[1].FileName));
         Assert.Equal((false, true), (rows[2].IgnoreCase, rows[2].WholeWord));
+    }
+
+    [Fact]
+    public async Task AHeaderlessTemplateKeepsItsFirstRow()
+    {
+        var csv = Path.Combine(TestEnvironment.NewFolder("templates"), "rules.csv");
+        File.WriteAllText(csv, "Find me,found\r\ncontext,CONTEXT\r\n");
+
+        var (_, vm) = await OpenParameterEntry();
+        var rows = await Host.Ui.InvokeAsync(() => { vm.LoadTemplate(csv); return vm.Parameters.ToList(); });
+
+        Assert.Equal([("Find me", "found"), ("context", "CONTEXT")], rows.Select(p => (p.TextToFind, p.TextToReplace)));
     }
 }

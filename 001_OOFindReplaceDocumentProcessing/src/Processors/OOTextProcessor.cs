@@ -22,6 +22,7 @@ public abstract class OOTextProcessor : OODocumentProcessor
     protected const string PresentationNs = "urn:oasis:names:tc:opendocument:xmlns:presentation:1.0";
 
     private static readonly string[] XmlFiles = ["content.xml", "styles.xml"];
+    private static readonly Regex AnyText = new("(?s).+");
 
     // Which attribute of which element names a style of which family; applied outermost first.
     private static readonly (string Ns, string Element, string AttrNs, string Attr, string Family)[] StyleReferences =
@@ -131,7 +132,7 @@ public abstract class OOTextProcessor : OODocumentProcessor
             var (path, doc) = files[i];
             LoadStyles(doc, stylesDoc);
             int before = _changesMade;
-            foreach (var replacement in Replacements.Where(r => !string.IsNullOrEmpty(r.SearchPattern)))
+            foreach (var replacement in Replacements)
                 ReplaceInDocument(doc, replacement, Path.GetFileName(path));
             bool optionsApplied = ApplyOptions(doc, Path.GetFileName(path), settings);
 
@@ -173,7 +174,6 @@ public abstract class OOTextProcessor : OODocumentProcessor
     {
         var paragraphs = doc.GetElementsByTagName("*", TextNs).OfType<XmlElement>()
             .Where(e => e.LocalName is "p" or "h").ToList();
-        var regex = replacement.GetRegex();
         foreach (var paragraph in paragraphs)
         {
             if (!IsParagraphSearched(paragraph, replacement))
@@ -181,8 +181,13 @@ public abstract class OOTextProcessor : OODocumentProcessor
             var runs = CollectRuns(paragraph, fileName);
             var text = string.Concat(runs.Select(r => r.Text));
             bool changed = false;
+            // With nothing to find, each stretch of text whose runs all have the find formatting is one match.
+            IEnumerable<Match> matches = string.IsNullOrEmpty(replacement.SearchPattern)
+                ? Regex.Matches(string.Concat(runs.Select(r => new string(RunQualifies(r, replacement) ? '+' : '-', r.Text.Length))), @"\++")
+                    .Select(m => AnyText.Match(text, m.Index, m.Length))
+                : replacement.GetRegex().Matches(text);
             // Last to first, so the positions of earlier matches stay valid.
-            foreach (var match in regex.Matches(text).Where(m => m.Length > 0).Reverse())
+            foreach (var match in matches.Where(m => m.Length > 0).Reverse())
             {
                 var hit = runs.Where(r => r.StartPosition < match.Index + match.Length && r.EndPosition > match.Index).ToList();
                 if (!IsMatchAccepted(paragraph, text, match, replacement) || !hit.All(r => RunQualifies(r, replacement)))

@@ -15,7 +15,12 @@ public static class FindReplaceParameterMapping
 
     /// <summary>The rows in order, leaving out those with nothing to find.</summary>
     public static List<TextReplacement> ToTextReplacements(this IEnumerable<FindReplaceParameter> parameters) =>
-        parameters.Where(p => !string.IsNullOrEmpty(p.TextToFind)).Select(p => p.ToTextReplacement()).ToList();
+        parameters.Where(p => p.FindsSomething()).Select(p => p.ToTextReplacement()).ToList();
+
+    /// <summary>Whether a row finds text, or formatting alone (a find formatting choice set, Is or Not).</summary>
+    public static bool FindsSomething(this FindReplaceParameter p) =>
+        !string.IsNullOrEmpty(p.TextToFind) || new[] { p.FindItalics, p.FindBold, p.FindUnderline, p.FindStrikeThru,
+            p.FindFontColor, p.FindHighlightColor, p.FindStyle, p.FindSuperOrSubscript }.Any(s => s != FormattingTriState.Any);
 
     public static TextReplacement ToTextReplacement(this FindReplaceParameter p)
     {

@@ -36,7 +36,6 @@ public partial class MainViewModel : ObservableObject
     private bool _loading;
     private readonly SemaphoreSlim _saveLock = new(1, 1);
     private int _changes;
-    private int _pendingSaves;
 
     [ObservableProperty] private bool isOdtChecked;
     [ObservableProperty] private bool isOdsChecked;
@@ -102,8 +101,8 @@ public partial class MainViewModel : ObservableObject
         var changes = _changes;
         var state = await _appStateService.LoadStateAsync() ?? new AppState();
         Settings = await _settingsService.LoadAsync();
-        // A choice made while the state was being read, or not saved yet, is newer than what was read.
-        if (changes != _changes || _pendingSaves > 0)
+        // A choice made while the state was being read is newer than what was read.
+        if (changes != _changes)
             return;
         _loading = true;
         try
@@ -116,7 +115,7 @@ public partial class MainViewModel : ObservableObject
             KeepInputSubfolders = state.KeepInputSubfolders;
             OverwriteOriginalDocs = state.OverwriteOriginalDocs;
             DestinationFolderPath = state.DestinationFolderPath;
-            FindReplaceCount = state.FindReplaceParameters.Count(p => !string.IsNullOrEmpty(p.TextToFind));
+            FindReplaceCount = state.FindReplaceParameters.Count(p => p.FindsSomething());
             ImageChangesCount = state.ImageChangesCount;
             HasAdditionalOptions = Settings.RemoveWriterHeaders || Settings.RemoveWriterFooters || Settings.RemoveHighlightWriterAndImpress
                 || Settings.RemoveFontColorWriterAndImpress || Settings.RemoveHyperlinksKeepText
@@ -376,10 +375,10 @@ public partial class MainViewModel : ObservableObject
     {
         Settings = await _settingsService.LoadAsync();
         var trial = !(await _trialService.GetTrialStatusAsync()).IsLicensed;
-        var rows = state.FindReplaceParameters.Where(p => !string.IsNullOrEmpty(p.TextToFind)).ToList();
+        var rows = state.FindReplaceParameters.Where(p => p.FindsSomething()).ToList();
         // Mapped once for all files; a replacement picture is watermarked once, however many documents hold it.
         var replacements = rows.ToTextReplacements();
-        var fileNameReplacements = rows.Where(p => p.FileName).ToTextReplacements();
+        var fileNameReplacements = rows.Where(p => p.FileName && !string.IsNullOrEmpty(p.TextToFind)).ToTextReplacements();
         var images = state.ImageExtractionState.ExtractedImages.Where(i => i.OperationType != ImageOperationType.None)
             .Select(i => (i.DocumentPaths, Operation: ForDocument(i, trial))).ToList();
         var soffice = state.ConvertToPdf ? FindSoffice() : null;
