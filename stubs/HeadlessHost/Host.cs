@@ -87,6 +87,7 @@ public static class Host
 
             var window = application.CreateWindow(new ActivationState(context));
             window.Handler = WithContext(new HeadlessWindowHandler(), context);
+            TakeAlerts((Window)window);
             window.Created();
             window.Activated();
             return (Window)window;
@@ -132,15 +133,17 @@ public static class Host
         typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!;
     private static readonly PropertyInfo AlertManager = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!;
 
-    /// <summary>
-    /// A page shown is platform-enabled, as its platform view makes it, and its window takes its
-    /// alerts (the window subscribes again whenever its page changed).
-    /// </summary>
+    /// <summary>A page shown is platform-enabled, as its platform view makes it; its window takes its alerts.</summary>
     private static void Shown(Page page)
     {
         PlatformEnabled.SetValue(page, true);
-        if (page.Window is { } window && AlertManager.GetValue(window) is { } alerts
-            && alerts.GetType().GetProperty("Subscription")!.GetValue(alerts) == null)
+        TakeAlerts(page.Window);
+    }
+
+    /// <summary>The window takes its pages' alerts once it has its handler, and again whenever its page changed.</summary>
+    private static void TakeAlerts(Window? window)
+    {
+        if (window != null && AlertManager.GetValue(window) is { } alerts && alerts.GetType().GetProperty("Subscription")!.GetValue(alerts) == null)
             alerts.GetType().GetMethod("Subscribe", Type.EmptyTypes)!.Invoke(alerts, null);
     }
 

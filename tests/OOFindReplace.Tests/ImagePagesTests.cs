@@ -41,6 +41,18 @@ public class ImagePagesTests
 
     private static Task Initialize(ImageFindReplaceViewModel vm) => Host.Ui.InvokeAsync(vm.InitializeAsync);
 
+    /// <summary>The page over the view model, shown in a window; once it has extracted the pictures.</summary>
+    private static async Task<ImageFindReplacePage> ShowAsync(ImageFindReplaceViewModel vm)
+    {
+        var page = await Host.Ui.InvokeAsync(() => new ImageFindReplacePage(vm));
+        var builder = MauiApp.CreateBuilder();
+        builder.UseMauiApp(_ => new PageApp(page));
+        await Host.StartAsync(builder.Build());
+        for (int wait = 0; wait < 500 && !vm.IsExtractingComplete; wait++)
+            await Task.Delay(20);
+        return page;
+    }
+
     [Fact]
     public async Task OpeningThePageListsAPictureSharedByTwoDocumentsOnce()
     {
@@ -48,14 +60,9 @@ public class ImagePagesTests
         var second = Build("odp", ("image1.png", Logo));
         var vm = await ViewModelFor(first, second);
 
-        var page = await Host.Ui.InvokeAsync(() => new ImageFindReplacePage(vm));
-        var builder = MauiApp.CreateBuilder();
-        builder.UseMauiApp(_ => new PageApp(page));
-        await Host.StartAsync(builder.Build());
-        var cardTexts = await Host.Ui.InvokeAsync(async () =>
+        var page = await ShowAsync(vm);
+        var cardTexts = await Host.Ui.InvokeAsync(() =>
         {
-            for (int wait = 0; wait < 500 && !vm.IsExtractingComplete; wait++)
-                await Task.Delay(20);
             var list = (CollectionView)((ScrollView)((Grid)page.Content).Children[2]).Content;
             var card = (Border)list.ItemTemplate.CreateContent();
             card.BindingContext = vm.ExtractedImages.Single(i => i.DocumentCount == 2);
@@ -105,5 +112,20 @@ public class ImagePagesTests
             await processor.ProcessImageOperations(reloaded.ExtractedImages.Select(i => i.ToProcessorImage()).ToList());
         var pictures = Read(output).Keys.Where(k => k.StartsWith("Pictures/")).ToList();
         Assert.Equal(File.ReadAllBytes(replacement).Length.ToString(), Read(output)[Assert.Single(pictures)]);
+    }
+
+    [Fact]
+    public async Task ReplaceWithTextTakesThePromptsTextAndCancelLeavesThePicture()
+    {
+        var vm = await ViewModelFor(Build("odt", ("logo.png", Logo), ("photo.png", Photo)));
+        await ShowAsync(vm);
+        var (logo, photo) = (vm.ExtractedImages.Single(i => i.FileName == "logo.png"), vm.ExtractedImages.Single(i => i.FileName == "photo.png"));
+
+        Host.Dialogs.Prompt("Our logo");
+        await Host.Ui.InvokeAsync(() => vm.ReplaceWithTextCommand.ExecuteAsync(logo));
+        await Host.Ui.InvokeAsync(() => vm.ReplaceWithTextCommand.ExecuteAsync(photo));  // nothing queued: Cancel
+
+        Assert.Equal((ImageOperationType.ReplaceWithText, "Our logo"), (logo.OperationType, logo.ReplacementText));
+        Assert.Equal(ImageOperationType.None, photo.OperationType);
     }
 }
