@@ -47,6 +47,17 @@ public partial class TextProcessingTests
     }
 
     [Fact]
+    public async Task ARemovedFontColourReadsBackThroughLibreOfficeAsNotWhite()
+    {
+        var html = Path.Combine(TestEnvironment.NewFolder("lo"), "red.html");
+        File.WriteAllText(html, "<p>Plain <span style=\"color:#ff0000\">red</span></p>");
+        var made = Soffice(html, "odt");
+        var r = await RunWithOptions(new AppSettings { RemoveFontColorWriterAndImpress = true }, "red.odt", Read(made, "content.xml"), Read(made, "styles.xml"));
+
+        Assert.DoesNotContain("fo:color=\"#ffffff\"", Read(Soffice(r.Path, "odt"), "content.xml"));
+    }
+
+    [Fact]
     public async Task WriterHeaderAndFooterComeFromTheSourcesFirstMasterPageWithTheirStyles()
     {
         var source = Create("source.odt", Content("<office:text><text:p/></office:text>"), Styles(

@@ -201,4 +201,22 @@ public class ExecuteTests
         Assert.Contains("/Subtype/Image", pdf);  // the page's watermark: the document has no picture
         Assert.DoesNotContain(OdfTestDocument.Read(Path.Combine(main.DestinationFolderPath, "p.odt"), "styles.xml"), "OOFR_TRIAL_WM");
     }
+
+    [Theory]
+    [InlineData("s.csv", "a,b", "ods")]
+    [InlineData("p.fodp", "<?xml version=\"1.0\"?><office:document " + OdfTestDocument.Namespaces + " office:mimetype=\"application/vnd.oasis.opendocument.presentation\"><office:body><office:presentation><draw:page/></office:presentation></office:body></office:document>", "odp")]
+    public async Task ConvertToPdfWatermarksSpreadsheetsAndPresentationsMadeByLibreOffice(string name, string source, string format)
+    {
+        var made = Path.Combine(TestEnvironment.NewFolder("lo"), name);
+        File.WriteAllText(made, source);
+        await new AppStateService().SaveStateAsync(new AppState { IsOdsChecked = true, IsOdpChecked = true, ConvertToPdf = true, DestinationFolderPath = TestEnvironment.NewFolder("out") });
+        var (main, _) = await StartAsync();
+        Host.Dialogs.File(OdfTestDocument.Soffice(made, format));
+        await Ui(() => main.AddFilesCommand.ExecuteAsync(null));
+
+        await Ui(() => main.ExecuteCommand.ExecuteAsync(null));
+
+        var pdf = File.ReadAllText(Path.Combine(main.DestinationFolderPath, Path.ChangeExtension(name, "pdf")), Encoding.Latin1).Replace(" ", "");
+        Assert.Contains("/Subtype/Image", pdf);  // the pages' watermark: the document has no picture
+    }
 }

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO.Compression;
 using System.Text;
 
@@ -67,6 +68,16 @@ internal static class OdfTestDocument
         using var archive = ZipFile.OpenRead(packagePath);
         using var reader = new StreamReader(archive.GetEntry(entryName)!.Open());
         return reader.ReadToEnd();
+    }
+
+    /// <summary>Converts a file with LibreOffice's soffice from the PATH into a new test folder; returns the result's path.</summary>
+    public static string Soffice(string path, string format)
+    {
+        var folder = TestEnvironment.NewFolder("soffice");
+        var profile = new Uri(Path.Combine(TestEnvironment.Root, "soffice-profile")).AbsoluteUri;
+        using var soffice = Process.Start("soffice", ["-env:UserInstallation=" + profile, "--headless", "--convert-to", format, "--outdir", folder, path]);
+        soffice.WaitForExit();
+        return Path.Combine(folder, Path.GetFileNameWithoutExtension(path) + "." + format);
     }
 
     private static string MediaType(string name) => Path.GetExtension(name).ToLowerInvariant() switch

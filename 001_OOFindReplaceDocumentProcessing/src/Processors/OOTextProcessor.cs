@@ -91,6 +91,9 @@ public abstract class OOTextProcessor : OODocumentProcessor
                 if (remove && properties.HasAttribute(name, FoNs))
                 {
                     properties.RemoveAttribute(name, FoNs);
+                    // LibreOffice reads a colour's opacity left alone as white text.
+                    if (name == "color")
+                        properties.RemoveAttribute("opacity", "urn:org:documentfoundation:names:experimental:office:xmlns:loext:1.0");
                     changed = true;
                 }
             }

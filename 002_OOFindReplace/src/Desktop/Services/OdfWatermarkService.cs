@@ -61,7 +61,7 @@ namespace OOFindReplace.Desktop.Services
             if (File.Exists(stylesXmlPath))
             {
                 // Apply the background image to master styles
-                ApplyWatermarkToStylesXml(stylesXmlPath, $"Pictures/{watermarkPngFileName}");
+                ApplyWatermarkToStylesXml(stylesXmlPath, $"Pictures/{watermarkPngFileName}", Path.GetExtension(sourcePath));
             }
             else
             {
@@ -71,7 +71,7 @@ namespace OOFindReplace.Desktop.Services
                 {
                     // Same routine; its XPath falls back to office:automatic-styles when the root
                     // is office:document-content.
-                    ApplyWatermarkToStylesXml(contentXmlPath, $"Pictures/{watermarkPngFileName}");
+                    ApplyWatermarkToStylesXml(contentXmlPath, $"Pictures/{watermarkPngFileName}", Path.GetExtension(sourcePath));
                 }
             }
 
@@ -133,7 +133,7 @@ namespace OOFindReplace.Desktop.Services
         // Modify ODF XML
         // ---------------------------------------------------------
 
-        private static void ApplyWatermarkToStylesXml(string xmlPath, string picturesRelative)
+        private static void ApplyWatermarkToStylesXml(string xmlPath, string picturesRelative, string extension)
         {
             // Load with preserve whitespace to prevent formatting changes
             var doc = new XmlDocument { PreserveWhitespace = true };
@@ -173,13 +173,25 @@ namespace OOFindReplace.Desktop.Services
                 }
             }
 
-            // Apply default page layout settings
-            var pageLayouts = doc.SelectNodes("//style:page-layout-properties", ns);
+            // Apply default page layout settings; Impress draws a slide's background from its master
+            // page's "<name>-background" presentation style, and LibreOffice writes it on the master's
+            // drawing-page style too.
+            var pageLayouts = doc.SelectNodes("//style:page-layout-properties | //style:drawing-page-properties | //style:style[@style:family='presentation' and " +
+                "substring(@style:name, string-length(@style:name) - 10) = '-background']/style:graphic-properties", ns);
             if (pageLayouts != null)
             {
                 foreach (XmlElement pl in pageLayouts)
                 {
-                    pl.SetAttribute("fill", ns.LookupNamespace("draw"), "bitmap");
+                    // Calc draws a page's background only from a background-image child, and not beside a draw:fill.
+                    if (string.Equals(extension, ".ods", StringComparison.OrdinalIgnoreCase))
+                    {
+                        pl.RemoveAttribute("fill", ns.LookupNamespace("draw"));
+                        var image = pl["style:background-image"] ?? (XmlElement)pl.PrependChild(doc.CreateElement("style", "background-image", ns.LookupNamespace("style")))!;
+                        image.SetAttribute("href", ns.LookupNamespace("xlink"), picturesRelative);
+                        image.SetAttribute("repeat", ns.LookupNamespace("style"), "stretch");
+                    }
+                    else
+                        pl.SetAttribute("fill", ns.LookupNamespace("draw"), "bitmap");
                     pl.SetAttribute("fill-image-name", ns.LookupNamespace("draw"), WatermarkImageStyleName);
                     // Stretch scales the single image to fill the whole page instead of tiling it.
                     pl.SetAttribute("repeat", ns.LookupNamespace("style"), "stretch");
