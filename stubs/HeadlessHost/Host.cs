@@ -83,7 +83,7 @@ public static class Host
             var context = new MauiContext(new HostServices(services));
             var application = services.GetRequiredService<IApplication>();
             application.Handler = WithContext(new HeadlessApplicationHandler(), context);
-            ((Application)application).PageAppearing += (_, page) => Shown(page);
+            ((Application)application).PageAppearing += (_, page) => Appeared(page);
 
             var window = application.CreateWindow(new ActivationState(context));
             window.Handler = WithContext(new HeadlessWindowHandler(), context);
@@ -134,7 +134,7 @@ public static class Host
     private static readonly PropertyInfo AlertManager = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!;
 
     /// <summary>A page shown is platform-enabled, as its platform view makes it; its window takes its alerts.</summary>
-    private static void Shown(Page page)
+    private static void Appeared(Page page)
     {
         PlatformEnabled.SetValue(page, true);
         TakeAlerts(page.Window);
