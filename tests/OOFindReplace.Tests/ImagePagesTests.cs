@@ -112,6 +112,15 @@ public class ImagePagesTests
             await processor.ProcessImageOperations(reloaded.ExtractedImages.Select(i => i.ToProcessorImage()).ToList());
         var pictures = Read(output).Keys.Where(k => k.StartsWith("Pictures/")).ToList();
         Assert.Equal(File.ReadAllBytes(replacement).Length.ToString(), Read(output)[Assert.Single(pictures)]);
+
+        // Other files selected: the page extracts anew and the old choices no longer count.
+        WeakReferenceMessenger.Default.Register<ImageChangesCountChangedMessage>(this, (_, m) => sent = m.Value);
+        var state = (await new AppStateService().LoadStateAsync())!;
+        state.SelectedFiles[0].FullPath = Build("odt", ("logo.png", Logo));
+        await new AppStateService().SaveStateAsync(state);
+        await Initialize(new ImageFindReplaceViewModel(new AppStateService(), new DocumentProcessorFactory(new LoggingService()), new FolderPickerService()));
+        WeakReferenceMessenger.Default.Unregister<ImageChangesCountChangedMessage>(this);
+        Assert.Equal((0, 0), (sent, (await new AppStateService().LoadStateAsync())!.ImageChangesCount));
     }
 
     [Fact]

@@ -91,6 +91,28 @@ public class OptionsPageTests
         Assert.Contains(Host.Launcher.Opened, uri => uri.Scheme == "mailto");
     }
 
+    [Fact]
+    public async Task CountsFollowTheLogAfterTheActivationPageWasOpenedOverSettings()
+    {
+        var (_, messages) = await ExecuteTests.StartAsync();
+        var page = await OpenAsync();
+        await Click(page.Children[2], "License Information");
+        var window = page.Window;
+        var activation = await Host.WaitForPageAsync(window, p => window.Navigation.ModalStack.LastOrDefault() is ActivationPage, TimeSpan.FromSeconds(10));
+        await Click(window.Navigation.ModalStack.Last(), "Cancel");
+        await Host.WaitForPageAsync(window, p => window.Navigation.ModalStack.LastOrDefault() == page, TimeSpan.FromSeconds(10));
+        var warnings = await Host.Ui.InvokeAsync(async () =>
+        {
+            messages.AddWarning("disk almost full", "Backup");
+            await Task.Yield();
+            return Views<Label>(page.Children[1]).Select(l => l.Text).Single(t => t.StartsWith("Warnings: "));
+        });
+        await BackAsync(page);
+
+        Assert.NotNull(activation);
+        Assert.Equal($"Warnings: {messages.WarningCount}", warnings);
+    }
+
     /// <summary>The main page's Settings button, then the page the shell shows once it has read the saved settings.</summary>
     private static async Task<OptionsPage> OpenAsync()
     {

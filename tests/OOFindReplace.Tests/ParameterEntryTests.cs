@@ -183,14 +183,17 @@ public class ParameterEntryTests
     }
 
     [Fact]
-    public async Task AHeaderlessTemplateKeepsItsFirstRow()
+    public async Task AFirstRowNamingFindOrTextIsAHeaderAndAnyOtherIsKept()
     {
-        var csv = Path.Combine(TestEnvironment.NewFolder("templates"), "rules.csv");
-        File.WriteAllText(csv, "Find me,found\r\ncontext,CONTEXT\r\n");
+        var folder = TestEnvironment.NewFolder("templates");
+        var withHeader = Path.Combine(folder, "header.csv");
+        File.WriteAllText(withHeader, "Find,Replace\r\nold,new\r\n");
+        var headerless = Path.Combine(folder, "rules.csv");
+        File.WriteAllText(headerless, "plain,PLAIN\r\nmore,MORE\r\n");
 
         var (_, vm) = await OpenParameterEntry();
-        var rows = await Host.Ui.InvokeAsync(() => { vm.LoadTemplate(csv); return vm.Parameters.ToList(); });
+        var rows = await Host.Ui.InvokeAsync(() => { vm.LoadTemplate(withHeader); vm.LoadTemplate(headerless); return vm.Parameters.ToList(); });
 
-        Assert.Equal([("Find me", "found"), ("context", "CONTEXT")], rows.Select(p => (p.TextToFind, p.TextToReplace)));
+        Assert.Equal([("old", "new"), ("plain", "PLAIN"), ("more", "MORE")], rows.Select(p => (p.TextToFind, p.TextToReplace)));
     }
 }

@@ -78,7 +78,9 @@ public partial class ImageFindReplaceViewModel : ObservableObject
             {
                 IsExtracting = true;
                 _extraction.UpdateState(files, await ExtractAsync(files));
+                state.ImageChangesCount = _extraction.ExtractedImages.Count(i => i.OperationType != ImageOperationType.None);
                 await _appStateService.SaveStateAsync(state);
+                WeakReferenceMessenger.Default.Send(new ImageChangesCountChangedMessage(state.ImageChangesCount));
             }
             ExtractedImages = new ObservableCollection<ImageInfo>(_extraction.ExtractedImages);
             StatusMessage = _extraction.ExtractionSummary;

@@ -152,7 +152,7 @@ public partial class ParameterEntryViewModel : ObservableObject
             return;
         }
 
-        if (rows.Count > 0 && rows[0][0].Trim().Equals(TemplateColumns[0], StringComparison.OrdinalIgnoreCase))
+        if (rows.Count > 0 && (rows[0][0].Contains("Find", StringComparison.OrdinalIgnoreCase) || rows[0][0].Contains("Text", StringComparison.OrdinalIgnoreCase)))
             rows.RemoveAt(0);
         if (Parameters.Count == 1 && Parameters[0].TextToFind.Length == 0 && Parameters[0].TextToReplace.Length == 0)
             Parameters.Clear();

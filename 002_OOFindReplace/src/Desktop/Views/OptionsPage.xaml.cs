@@ -393,6 +393,12 @@ public partial class OptionsPage : TabbedPage
     protected override void OnAppearing()
     {
         base.OnAppearing();
+        // OnDisappearing detaches these whenever another page covers this one.
+        _messagingService.MessageAdded -= OnMessageAdded;
+        _messagingService.MessageAdded += OnMessageAdded;
+        _messagingService.MessagesCleared -= OnMessagesCleared;
+        _messagingService.MessagesCleared += OnMessagesCleared;
+        UpdateMessageCounts();
         
         // Register for keyboard events when page appears
         SetupSecretDebugKeyHandler();
