@@ -78,9 +78,7 @@ public partial class ImageFindReplaceViewModel : ObservableObject
             {
                 IsExtracting = true;
                 _extraction.UpdateState(files, await ExtractAsync(files));
-                state.ImageChangesCount = _extraction.ExtractedImages.Count(i => i.OperationType != ImageOperationType.None);
-                await _appStateService.SaveStateAsync(state);
-                WeakReferenceMessenger.Default.Send(new ImageChangesCountChangedMessage(state.ImageChangesCount));
+                await SaveWithChangesCountAsync(state);
             }
             ExtractedImages = new ObservableCollection<ImageInfo>(_extraction.ExtractedImages);
             StatusMessage = _extraction.ExtractionSummary;
@@ -331,9 +329,15 @@ public partial class ImageFindReplaceViewModel : ObservableObject
     {
         var state = await _appStateService.LoadStateAsync() ?? new AppState();
         state.ImageExtractionState = _extraction ?? state.ImageExtractionState;
+        await SaveWithChangesCountAsync(state);
+        await GoToAsync("..");
+    }
+
+    /// <summary>Saves the state with the count of its extraction's choices and tells the main page that count.</summary>
+    private async Task SaveWithChangesCountAsync(AppState state)
+    {
         state.ImageChangesCount = state.ImageExtractionState.ExtractedImages.Count(i => i.OperationType != ImageOperationType.None);
         await _appStateService.SaveStateAsync(state);
         WeakReferenceMessenger.Default.Send(new ImageChangesCountChangedMessage(state.ImageChangesCount));
-        await GoToAsync("..");
     }
 }
