@@ -33,7 +33,11 @@ public class ExecuteTests
     private static readonly Lazy<Task<(MainViewModel, MauiApp)>> App = new(async () =>
     {
         var app = MauiProgram.CreateMauiApp();
-        var page = await Host.WaitForPageAsync(await Host.StartAsync(app), p => p is MainPage, TimeSpan.FromSeconds(60));
+        var window = await Host.StartAsync(app);
+        var splash = await Host.Ui.InvokeAsync(() => window.Page!);
+        var page = await Host.WaitForPageAsync(window, p => p is MainPage, TimeSpan.FromSeconds(60));
+        // The splash page's spinners stop once the shell has replaced it.
+        Assert.False(await Host.Ui.InvokeAsync(() => splash.AnimationIsRunning("OuterSpinner") || splash.AnimationIsRunning("InnerSpinner")));
         return ((MainViewModel)page!.BindingContext, app);
     });
 

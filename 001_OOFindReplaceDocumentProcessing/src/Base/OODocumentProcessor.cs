@@ -638,8 +638,6 @@ public abstract class OODocumentProcessor : IDocumentProcessor, IDisposable
             {
                 try
                 {
-                    using var fs = new FileStream(SourcePath, FileMode.Create,
-                        FileAccess.Write, FileShare.None);
                     _zipFile!.BeginUpdate();
                     _zipFile.CommitUpdate();
                     _zipFile.Close();
@@ -668,6 +666,12 @@ public abstract class OODocumentProcessor : IDocumentProcessor, IDisposable
             using var sourceStream = new FileStream(SourcePath, FileMode.Open, FileAccess.Read, FileShare.Read);
             using var zipStream = new ZipInputStream(sourceStream);
             LogTextAndFormattingDebug("DEBUG: ZipInputStream created successfully");
+            // The trailing separator makes the prefix check below exact.
+            string extractRoot = Path.GetFullPath(TempDirectory);
+            if (!extractRoot.EndsWith(Path.DirectorySeparatorChar))
+            {
+                extractRoot += Path.DirectorySeparatorChar;
+            }
 
             ZipEntry entry;
             int entryCount = 0;
@@ -675,7 +679,11 @@ public abstract class OODocumentProcessor : IDocumentProcessor, IDisposable
             {
                 entryCount++;
                 LogTextAndFormattingDebug($"DEBUG: Processing zip entry {entryCount}: {entry.Name}");
-                string filePath = Path.Combine(TempDirectory, entry.Name);
+                string filePath = Path.GetFullPath(Path.Combine(extractRoot, entry.Name));
+                if (!filePath.StartsWith(extractRoot, StringComparison.Ordinal))
+                {
+                    throw new IOException($"Archive entry '{entry.Name}' resolves outside the extraction folder.");
+                }
                 string? directoryPath = Path.GetDirectoryName(filePath);
                 if (!string.IsNullOrEmpty(directoryPath))
                 {
@@ -898,7 +906,9 @@ public abstract class OODocumentProcessor : IDocumentProcessor, IDisposable
                         {
                             try
                             {
-                                File.Delete(finalPath);
+                                // Only checks that nothing holds the file: the move below replaces it,
+                                // so the original stays until the new package takes its place.
+                                using (new FileStream(finalPath, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
                                 break;
                             }
                             catch (IOException) when (deleteRetries > 1)
@@ -909,7 +919,7 @@ public abstract class OODocumentProcessor : IDocumentProcessor, IDisposable
                         }
                         if (deleteRetries == 0)
                         {
-                            throw new IOException($"Cannot delete existing file: {finalPath}. It may be open in another application.");
+                            throw new IOException($"Cannot replace existing file: {finalPath}. It may be open in another application.");
                         }
                     }
                     

@@ -357,6 +357,13 @@ namespace OOFindReplace.DocumentProcessing.Base
             {
                 System.Diagnostics.Debug.WriteLine($"ERROR: Failed to create final package: {ex.Message}");
                 ProcessingErrors.Add($"Failed to create final package: {ex.Message}");
+                // A failed overwrite may leave the source half written: the backup puts it back
+                // before cleanup deletes the backup folder.
+                if (OverwriteOriginal)
+                {
+                    try { File.Copy(Path.Combine(BackupDirectory, Path.GetFileName(SourcePath)), SourcePath, overwrite: true); }
+                    catch (Exception restoreEx) { System.Diagnostics.Debug.WriteLine($"ERROR: Failed to restore backup: {restoreEx.Message}"); }
+                }
                 throw;
             }
         }

@@ -272,7 +272,8 @@ public partial class App : Application
                     {
                         // Clears the numeric text so the product name is not appended after it.
                         sb.Clear();
-                        sb.Append(productName);
+                        // Windows 11 keeps "Windows 10" as its registry product name; build 22000 is its first.
+                        sb.Append(osVersion.Version.Build >= 22000 ? productName.Replace("Windows 10", "Windows 11") : productName);
 
                         // Add display version if available (e.g., "24H2", "23H2")
                         if (!string.IsNullOrEmpty(displayVersion))

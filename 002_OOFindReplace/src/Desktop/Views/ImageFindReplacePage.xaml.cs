@@ -21,8 +21,8 @@ public partial class ImageFindReplacePage : ContentPage
         base.OnAppearing();
         // Expand window on laptops
         var window = Microsoft.Maui.Controls.Application.Current?.MainPage?.Window;
-        // The -1 sentinel is set only once, so the size saved is the one from before the first
-        // enlargement; a later appearance will not overwrite it with 1400x900.
+        // The -1 sentinel is set again when the size is restored, so the size saved is always the
+        // one from before this enlargement, never 1400x900.
         if (window != null && _originalWidth == -1) // -1 means not set
         {
              _originalWidth = window.Width;
@@ -45,12 +45,13 @@ public partial class ImageFindReplacePage : ContentPage
         
         // Restore window size if we changed it
         var window = Microsoft.Maui.Controls.Application.Current?.MainPage?.Window;
-        // The saved fields are never reset, so every later disappearance restores the same
-        // first-seen size.
+        // The saved fields are reset once restored, so the next appearance enlarges the window
+        // again.
         if (window != null && _originalWidth != -1 && _originalHeight != -1)
         {
             window.Width = _originalWidth;
             window.Height = _originalHeight;
+            _originalWidth = _originalHeight = -1;
         }
     }
 

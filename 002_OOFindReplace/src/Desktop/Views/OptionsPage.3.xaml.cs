@@ -13,17 +13,23 @@ namespace OOFindReplace.Desktop.Views
     {
         /// <summary>
         /// async void so the save can be awaited from a lifecycle override; an exception from
-        /// SaveAsync is not caught here and escapes to the dispatcher.
+        /// SaveAsync is not caught here and escapes to the dispatcher, after the cleanup.
         /// </summary>
         protected override async void OnDisappearing()
         {
             base.OnDisappearing();
-            await _settingsService.SaveAsync(Settings);
-            // Handlers are detached after the save, so messages raised while saving are still
-            // received by this page.
-            _messagingService.MessageAdded -= OnMessageAdded;
-            _messagingService.MessagesCleared -= OnMessagesCleared;
-            CleanupSecretDebugKeyHandler();
+            try
+            {
+                await _settingsService.SaveAsync(Settings);
+            }
+            finally
+            {
+                // Handlers are detached after the save, so messages raised while saving are still
+                // received by this page.
+                _messagingService.MessageAdded -= OnMessageAdded;
+                _messagingService.MessagesCleared -= OnMessagesCleared;
+                CleanupSecretDebugKeyHandler();
+            }
         }
 
         private async void OnCheckLicenseStatusClicked(object? sender, EventArgs e)

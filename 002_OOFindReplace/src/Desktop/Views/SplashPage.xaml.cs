@@ -58,8 +58,8 @@ public partial class SplashPage : ContentPage
     {
         base.OnDisappearing();
         _animationCts?.Cancel();
-        SpinnerRingOuter.CancelAnimations();
-        SpinnerRingInner.CancelAnimations();
+        this.AbortAnimation("OuterSpinner");
+        this.AbortAnimation("InnerSpinner");
     }
 
     private void SetVersionLabel()
@@ -105,9 +105,8 @@ public partial class SplashPage : ContentPage
     {
         // Outer ring - clockwise
         var outerAnimation = new Animation(v => SpinnerRingOuter.Rotation = v, 0, 360);
-        // The repeat callback returns true, so each ring keeps spinning until CancelAnimations is
-        // called on it in OnDisappearing; the names used here identify the animations on this
-        // page.
+        // The repeat callback returns true, so each ring keeps spinning until OnDisappearing
+        // aborts it; the names used here identify the animations on this page.
         outerAnimation.Commit(this, "OuterSpinner", 16, 2000,
             Easing.Linear, (v, c) => { }, () => true);
 

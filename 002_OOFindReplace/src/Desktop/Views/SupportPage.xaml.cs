@@ -52,7 +52,7 @@ public partial class SupportPage : ContentPage
             return;
         }
 
-        if (!IsValidEmail(EmailEntry.Text))
+        if (!IsValidEmail(EmailEntry.Text.Trim()))
         {
             ShowError("Please enter a valid email address.");
             return;
@@ -94,8 +94,9 @@ public partial class SupportPage : ContentPage
                 await Task.Delay(2000);
                 // On success the finally block re-enables SubmitButton only after this pop
                 // completes, so the button stays disabled during the two-second delay and a second
-                // request cannot be sent.
-                await Navigation.PopModalAsync();
+                // request cannot be sent. Close may already have dismissed the page meanwhile.
+                if (Navigation.ModalStack.LastOrDefault() == this)
+                    await Navigation.PopModalAsync();
             }
             else
             {

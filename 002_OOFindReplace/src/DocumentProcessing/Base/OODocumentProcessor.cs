@@ -412,6 +412,11 @@ namespace OOFindReplace.DocumentProcessing.Base
                                     LogImageProcessingDebug($"DEBUG: Processing manifest image: {fullPath} ({mediaType})");
                                     
                                     var imageFile = Path.Combine(TempDirectory, fullPath.Replace('/', Path.DirectorySeparatorChar));
+                                    // The Pictures/ scan has already listed most of these.
+                                    if (images.Any(img => img.FileName == Path.GetFileName(fullPath)))
+                                    {
+                                        continue;
+                                    }
                                     if (File.Exists(imageFile))
                                     {
                                         var imageData = await File.ReadAllBytesAsync(imageFile);
@@ -645,13 +650,10 @@ namespace OOFindReplace.DocumentProcessing.Base
                 {
                     try
                     {
-                        using (var fileStream = new FileStream(SourcePath, FileMode.Create, FileAccess.Write, FileShare.None))
-                        {
-                            _zipFile!.BeginUpdate();
-                            _zipFile.CommitUpdate();
-                            _zipFile.Close();
-                            return;
-                        }
+                        _zipFile!.BeginUpdate();
+                        _zipFile.CommitUpdate();
+                        _zipFile.Close();
+                        return;
                     }
                     catch (IOException) when (i < maxRetries - 1)
                     {
@@ -677,6 +679,12 @@ namespace OOFindReplace.DocumentProcessing.Base
                 using (var zipStream = new ZipInputStream(sourceStream))
                 {
                     LogTextAndFormattingDebug("DEBUG: ZipInputStream created successfully");
+                    // The trailing separator makes the prefix check below exact.
+                    var extractRoot = Path.GetFullPath(TempDirectory);
+                    if (!extractRoot.EndsWith(Path.DirectorySeparatorChar))
+                    {
+                        extractRoot += Path.DirectorySeparatorChar;
+                    }
                     ZipEntry? entry;
                     int entryCount = 0;
 
@@ -685,7 +693,11 @@ namespace OOFindReplace.DocumentProcessing.Base
                         entryCount++;
                         LogTextAndFormattingDebug($"DEBUG: Processing zip entry {entryCount}: {entry.Name}");
                         
-                        var filePath = Path.Combine(TempDirectory, entry.Name);
+                        var filePath = Path.GetFullPath(Path.Combine(extractRoot, entry.Name));
+                        if (!filePath.StartsWith(extractRoot, StringComparison.Ordinal))
+                        {
+                            throw new IOException($"Archive entry '{entry.Name}' resolves outside the extraction folder.");
+                        }
                         var directoryName = Path.GetDirectoryName(filePath);
 
                         if (!string.IsNullOrEmpty(directoryName))
@@ -798,6 +810,8 @@ namespace OOFindReplace.DocumentProcessing.Base
                         zipFile.BeginUpdate();
 
                         var files = Directory.GetFiles(TempDirectory, "*.*", SearchOption.AllDirectories);
+                        // ODF packaging: mimetype is the first entry, stored uncompressed.
+                        files = files.OrderBy(f => Path.GetRelativePath(TempDirectory, f) != "mimetype").ToArray();
                         foreach (var file in files)
                         {
                             var relativePath = Path.GetRelativePath(TempDirectory, file);
@@ -807,7 +821,10 @@ namespace OOFindReplace.DocumentProcessing.Base
                             {
                                 try
                                 {
-                                    zipFile.Add(file, relativePath);
+                                    if (relativePath == "mimetype")
+                                        zipFile.Add(new StaticDiskDataSource(file), relativePath, CompressionMethod.Stored);
+                                    else
+                                        zipFile.Add(file, relativePath);
                                     break;
                                 }
                                 catch (IOException) when (retries > 1)
@@ -905,7 +922,9 @@ namespace OOFindReplace.DocumentProcessing.Base
                             {
                                 try
                                 {
-                                    File.Delete(finalPath);
+                                    // Only checks that nothing holds the file: the move below replaces it,
+                                    // so the original stays until the new package takes its place.
+                                    using (new FileStream(finalPath, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
                                     break;
                                 }
                                 catch (IOException) when (deleteRetries > 1)
@@ -916,7 +935,7 @@ namespace OOFindReplace.DocumentProcessing.Base
                             }
                             if (deleteRetries == 0)
                             {
-                                throw new IOException($"Cannot delete existing file: {finalPath}. It may be open in another application.");
+                                throw new IOException($"Cannot replace existing file: {finalPath}. It may be open in another application.");
                             }
                         }
 

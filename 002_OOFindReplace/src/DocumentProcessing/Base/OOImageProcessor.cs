@@ -291,6 +291,22 @@ namespace OOFindReplace.DocumentProcessing.Base
                             // Level 6 is the middle of SharpZipLib's 0 to 9 range, trading speed
                             // against size.
                             zipStream.SetLevel(6);
+                            // ODF readers need "mimetype" as the first entry, stored uncompressed.
+                            string mimetypePath = Path.Combine(TempDirectory, "mimetype");
+                            if (File.Exists(mimetypePath))
+                            {
+                                byte[] mimetype = await File.ReadAllBytesAsync(mimetypePath);
+                                var crc = new ICSharpCode.SharpZipLib.Checksum.Crc32();
+                                crc.Update(mimetype);
+                                zipStream.PutNextEntry(new ZipEntry("mimetype")
+                                {
+                                    CompressionMethod = CompressionMethod.Stored,
+                                    Size = mimetype.Length,
+                                    Crc = crc.Value
+                                });
+                                await zipStream.WriteAsync(mimetype);
+                                zipStream.CloseEntry();
+                            }
                             await AddDirectoryToZip(zipStream, TempDirectory, "");
                         }
                     }
@@ -353,6 +369,13 @@ namespace OOFindReplace.DocumentProcessing.Base
             catch (Exception ex)
             {
                 ProcessingErrors.Add($"Failed to create final package: {ex.Message}");
+                // A failed overwrite may leave the source half written: the backup puts it back
+                // before cleanup deletes the backup folder.
+                if (OverwriteOriginal)
+                {
+                    try { File.Copy(Path.Combine(BackupDirectory, Path.GetFileName(SourcePath)), SourcePath, true); }
+                    catch (Exception restoreEx) { System.Diagnostics.Debug.WriteLine($"Failed to restore backup: {restoreEx.Message}"); }
+                }
                 throw;
             }
         }
@@ -401,11 +424,15 @@ namespace OOFindReplace.DocumentProcessing.Base
             {
                 string fileName = Path.GetFileName(file);
                 string entryName = string.IsNullOrEmpty(relativePath) ? fileName : $"{relativePath}/{fileName}";
+                if (entryName == "mimetype")
+                    continue; // already written first by CreateFinalPackage
 
                 ZipEntry entry = new ZipEntry(entryName);
                 // Each entry gets the extracted file's last-write time, so files changed during
                 // processing carry a new timestamp.
                 entry.DateTime = File.GetLastWriteTime(file);
+                // A known size keeps Zip64 headers out of the entry; LibreOffice rejects them.
+                entry.Size = new FileInfo(file).Length;
                 zipStream.PutNextEntry(entry);
 
                 using (var fileStream = File.OpenRead(file))

@@ -132,8 +132,9 @@ namespace OOFindReplace.DocumentProcessing.Models
             // Apply whole word matching if enabled
             if (MatchWholeWord)
             {
-                // Add word boundaries to ensure the match is a complete word
-                pattern = @"\b" + pattern + @"\b";
+                // Add word boundaries to ensure the match is a complete word; the group makes them
+                // apply to every branch of an alternation such as "a|b".
+                pattern = @"\b(?:" + pattern + @")\b";
             }
 
             //Prepare options
