@@ -8,7 +8,7 @@ namespace OOFindReplace.Desktop.Views;
 public partial class SetReplaceFormattingOptionsPage : ContentPage
 {
     private readonly SetReplaceFormattingOptionsViewModel? _viewModel;
-    // Built and assigned by InitializeComponent in SetReplaceFormattingOptionsPage.2.
+    // Built and assigned by InitializeComponent in SetReplaceFormattingOptionsPage.View.cs.
     private Picker StylePicker;
 
     /// <summary>

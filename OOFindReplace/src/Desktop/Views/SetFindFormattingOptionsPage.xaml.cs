@@ -128,7 +128,7 @@ namespace OOFindReplace.Desktop.Views;
 public partial class SetFindFormattingOptionsPage : ContentPage
 {
     private readonly SetFindFormattingOptionsViewModel _viewModel;
-    // Built and assigned by InitializeComponent in SetFindFormattingOptionsPage.2.
+    // Built and assigned by InitializeComponent in SetFindFormattingOptionsPage.View.cs.
     private Picker StylePicker;
 
     /// <summary>
