@@ -1,14 +1,14 @@
 namespace OOFindReplace.Desktop.Views;
 
 /// <summary>
-/// Loads the card of one picture (ImageFindReplacePage.xaml) for the page's item template; root is
+/// Loads the card of one picture (ImageFindReplacePage.xaml) for the page's item template; Page is
 /// the page, whose resources the card uses.
 /// </summary>
 internal sealed class ImageTemplateLoader
 {
-    public ImageFindReplacePage root = null!;
+    public ImageFindReplacePage Page = null!;
 
-    public object LoadDataTemplate() => new ImageFindReplaceCard(root);
+    public object LoadDataTemplate() => new ImageFindReplaceCard(Page);
 }
 
 /// <summary>The card of one picture on ImageFindReplacePage.</summary>

@@ -110,7 +110,7 @@ namespace OOFindReplace.Desktop.Views {
                     HorizontalItemSpacing = 10,
                     VerticalItemSpacing = 10
                 },
-                ItemTemplate = new DataTemplate(new ImageTemplateLoader { root = this }.LoadDataTemplate)
+                ItemTemplate = new DataTemplate(new ImageTemplateLoader { Page = this }.LoadDataTemplate)
             };
             collectionView.SetBinding(ItemsView.ItemsSourceProperty, "ExtractedImages");
             ImagesCollectionView = collectionView;
