@@ -6,11 +6,11 @@ using OOFindReplace.Desktop.Services;
 using OOFindReplace.Desktop.ViewModels; 
 namespace OOFindReplace.Desktop.Views
 {
-	public partial class ImageReplacementOptionsPage: global::Microsoft.Maui.Controls.ContentPage
+	public partial class ImageReplacementOptionsPage : ContentPage
 	{
-		private OOFindReplace.Desktop.ViewModels.ImageReplacementOptionsViewModel _viewModel;
-		private readonly OOFindReplace.Desktop.Services.AppStateService _appStateService;
-		public ImageReplacementOptionsPage(OOFindReplace.Desktop.ViewModels.ImageReplacementOptionsViewModel viewModel, OOFindReplace.Desktop.Services.AppStateService appStateService)
+		private ImageReplacementOptionsViewModel _viewModel;
+		private readonly AppStateService _appStateService;
+		public ImageReplacementOptionsPage(ImageReplacementOptionsViewModel viewModel, AppStateService appStateService)
 		{
 			InitializeComponent();
 			_viewModel = viewModel;
