@@ -104,8 +104,7 @@ public partial class OptionsPage : TabbedPage
             // Populate system info
             if (SystemInfoLabel != null)
             {
-                string systemInfo = BuildSystemInfoForAbout();
-                SystemInfoLabel.Text = systemInfo;
+                SystemInfoLabel.Text = BuildSystemInfoForAbout();
             }
             
             // Populate hardware ID
@@ -142,8 +141,7 @@ public partial class OptionsPage : TabbedPage
         try
         {
             // OS build number
-            System.OperatingSystem osVersion = Environment.OSVersion;
-            int buildNumber = osVersion.Version.Build;
+            int buildNumber = Environment.OSVersion.Version.Build;
             
             // Determine Windows version name from build (22000+ = Windows 11)
             string winVersionName = buildNumber >= 22000 ? "Windows 11" : "Windows 10";
