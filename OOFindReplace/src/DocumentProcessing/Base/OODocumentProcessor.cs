@@ -24,7 +24,7 @@ namespace OOFindReplace.DocumentProcessing.Base
         protected readonly List<string> ProcessingErrors;
         protected readonly Dictionary<string, int> RunCounters;
         protected ProcessingProgress CurrentProgress;
-        protected XmlDocument? ani;
+        protected XmlDocument? _xmlDocument;
         protected ZipFile? _zipFile;
         protected int _changesMade;
 
@@ -621,7 +621,7 @@ namespace OOFindReplace.DocumentProcessing.Base
                         using (var fileStream = new FileStream(contentXmlPath, FileMode.Create, FileAccess.Write, FileShare.None))
                         using (var writer = new StreamWriter(fileStream))
                         {
-                            ani!.Save(writer);
+                            _xmlDocument!.Save(writer);
                             return;
                         }
                     }
