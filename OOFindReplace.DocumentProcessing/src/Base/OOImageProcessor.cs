@@ -106,8 +106,8 @@ namespace OOFindReplace.DocumentProcessing.Base
             // The timestamp plus the random suffix makes each instance's folders unique, e.g.
             // imageTemp/2024-05-01_13-45-10_123_ab12cd34efg. Temp and backup share that same
             // suffix.
-            const string ChangsetFullTime = "yyyy-MM-dd_HH-mm-ss_fff";
-            string date = DateTime.Now.ToString(ChangsetFullTime);
+            const string TimestampFormat = "yyyy-MM-dd_HH-mm-ss_fff";
+            string date = DateTime.Now.ToString(TimestampFormat);
             string randomName = Path.GetRandomFileName().Replace(".", "");
             TempDirectory = Path.Combine(Path.GetTempPath(),"OOFindReplace", "imageTemp" ,date+ "_" + randomName);
             BackupDirectory = Path.Combine(Path.GetTempPath(), "OOFindReplace","imageBackup",date + "_" +  randomName);
