@@ -87,9 +87,9 @@ public abstract class OODocumentProcessor : IDocumentProcessor, IDisposable
         LoggingService = loggingService;
 
         var timestamp = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss_fff");
-        var guid = Path.GetRandomFileName().Replace(".", "");
-        TempDirectory = Path.Combine(Path.GetTempPath(), "OOFindReplace", "temp", $"{timestamp}_{guid}");
-        BackupDirectory = Path.Combine(Path.GetTempPath(), "OOFindReplace", "backup", $"{timestamp}_{guid}");
+        var uniqueKey = Path.GetRandomFileName().Replace(".", "");
+        TempDirectory = Path.Combine(Path.GetTempPath(), "OOFindReplace", "temp", $"{timestamp}_{uniqueKey}");
+        BackupDirectory = Path.Combine(Path.GetTempPath(), "OOFindReplace", "backup", $"{timestamp}_{uniqueKey}");
 
         if (Directory.Exists(TempDirectory))
             Directory.Delete(TempDirectory, true);
