@@ -17,7 +17,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         CommunityToolkit.Mvvm.Input.IAsyncRelayCommand Value,
         bool Resolved
-    ) Resolve_95B2EC2DE81A308D(SetFindFormattingOptionsViewModel source)
+    ) GetCloseWindowCommand(SetFindFormattingOptionsViewModel source)
     {
         SetFindFormattingOptionsViewModel stage0 = source;
         if (source != null)
@@ -36,7 +36,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     /// Returns the view model itself, unchanged, so it can act as the first object in the watched
     /// chain. A null source comes back as null.
     /// </summary>
-    private static object Resolve_A8251FB8A6781FEE(
+    private static object CloseWindowCommandSource(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -47,7 +47,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     /// Reads ParameterToEdit.TextToFind. Each link in the chain is checked for null, so a missing
     /// view model or a missing entry gives (null, false) instead of throwing.
     /// </summary>
-    private static (string Value, bool Resolved) Resolve_EF146B8D01DAC0D8(
+    private static (string Value, bool Resolved) GetTextToFind(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -71,7 +71,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     /// Writes TextToFind back into the entry being edited. If the view model or its ParameterToEdit
     /// is null, the value is dropped silently and nothing throws.
     /// </summary>
-    private static void Apply_E09FE8352C0737F3(
+    private static void SetTextToFind(
         SetFindFormattingOptionsViewModel target,
         string value
     )
@@ -89,7 +89,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_015635F342E7DE8C(
+    private static object TextToFindViewModelSource(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -100,7 +100,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     /// Unlike the tuple resolvers, this dereferences source without a check. A null source throws
     /// NullReferenceException. A null ParameterToEdit is returned as null.
     /// </summary>
-    private static object Resolve_FD2B67DE06C68A60(
+    private static object TextToFindParameterSource(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -114,7 +114,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::Microsoft.Maui.Graphics.Color? Value,
         bool Resolved
-    ) Resolve_191D2F0C2CC99A3E(SetFindFormattingOptionsViewModel source)
+    ) GetActualFindHighlightColor(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -135,7 +135,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     /// Writes the chosen highlight colour into the entry. Null is accepted and stored. The write is
     /// skipped when either link is null.
     /// </summary>
-    private static void Apply_15C24C883028572F(
+    private static void SetActualFindHighlightColor(
         SetFindFormattingOptionsViewModel target,
         global::Microsoft.Maui.Graphics.Color? value
     )
@@ -151,14 +151,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_72E10F94A487CF51(
+    private static object ActualFindHighlightColorViewModelSource(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_ADB4112F8D54590B(
+    private static object ActualFindHighlightColorParameterSource(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -172,7 +172,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::Microsoft.Maui.Graphics.Color? Value,
         bool Resolved
-    ) Resolve_F8789F2E3C729198(SetFindFormattingOptionsViewModel source)
+    ) GetActualFindFontColor(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -191,7 +191,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     /// Stores the font colour on the current entry, or does nothing if there is no view model or no
     /// entry.
     /// </summary>
-    private static void Apply_6CCA1D74E4F62765(
+    private static void SetActualFindFontColor(
         SetFindFormattingOptionsViewModel target,
         global::Microsoft.Maui.Graphics.Color? value
     )
@@ -207,14 +207,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_D23B0E91BD5820CD(
+    private static object ActualFindFontColorViewModelSource(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_D1DB68C7C1960112(
+    private static object ActualFindFontColorParameterSource(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -229,7 +229,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::Microsoft.Maui.Controls.FontAttributes Value,
         bool Resolved
-    ) Resolve_560E5040B04D9F87(SetFindFormattingOptionsViewModel source)
+    ) GetCalculatedFontAttributes(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -244,14 +244,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         return default;
     }
 
-    private static object Resolve_38D49F69A43A7FF2(
+    private static object CalculatedFontAttributesViewModelSource(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_271F357EAA0D8C0D(
+    private static object CalculatedFontAttributesParameterSource(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -266,7 +266,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_A0BB5878546F9997(SetFindFormattingOptionsViewModel source)
+    ) GetFindUnderline1(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -285,7 +285,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     /// Writes the underline tri-state back to the entry. Silently skipped on a null view model or
     /// entry.
     /// </summary>
-    private static void Apply_82EC9C0A879B783A(
+    private static void SetFindUnderline1(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -301,14 +301,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_074DA2BCF34A687B(
+    private static object FindUnderlineViewModelSource1(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_899C9E18CE843C08(
+    private static object FindUnderlineParameterSource1(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -322,7 +322,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_CAD406B3B7818746(SetFindFormattingOptionsViewModel source)
+    ) GetFindStrikeThru1(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -340,7 +340,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     /// <summary>
     /// Stores the strikethrough tri-state on the current entry when one exists.
     /// </summary>
-    private static void Apply_06A7A7F1BB272B75(
+    private static void SetFindStrikeThru1(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -356,14 +356,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_59C27AC73925C437(
+    private static object FindStrikeThruViewModelSource1(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_10776D6A33DBD9FC(
+    private static object FindStrikeThruParameterSource1(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -377,7 +377,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_9B839A1A4DF17878(SetFindFormattingOptionsViewModel source)
+    ) GetFindItalics1(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -397,7 +397,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     /// each repeat this null-guarded pattern. A change to one property's handling has to be made in
     /// every pair that targets it.
     /// </summary>
-    private static void Apply_EC71DBFAE84877DB(
+    private static void SetFindItalics1(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -413,14 +413,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_819B13BDB9D5E28B(
+    private static object FindItalicsViewModelSource1(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_FC9FBE41EC9D902F(
+    private static object FindItalicsParameterSource1(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -433,7 +433,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_FC3741B452E4A5D8(SetFindFormattingOptionsViewModel source)
+    ) GetFindItalics2(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -448,7 +448,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         return default;
     }
 
-    private static void Apply_17C8E7E1AF658082(
+    private static void SetFindItalics2(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -464,14 +464,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_A63BAC95FD1D54F5(
+    private static object FindItalicsViewModelSource2(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_FEEF15834CE4915E(
+    private static object FindItalicsParameterSource2(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -484,7 +484,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_3A7A0834BBC975BA(SetFindFormattingOptionsViewModel source)
+    ) GetFindItalics3(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -499,7 +499,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         return default;
     }
 
-    private static void Apply_85B903010E7E856E(
+    private static void SetFindItalics3(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -515,14 +515,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_017B2A7E01B535FC(
+    private static object FindItalicsViewModelSource3(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_B2CD85838C8B9109(
+    private static object FindItalicsParameterSource3(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -535,7 +535,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_C123782E8444CE44(SetFindFormattingOptionsViewModel source)
+    ) GetFindUnderline2(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -550,7 +550,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         return default;
     }
 
-    private static void Apply_927C444416F06D76(
+    private static void SetFindUnderline2(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -566,14 +566,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_622CA18E535A955E(
+    private static object FindUnderlineViewModelSource2(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_D81ABA065C36F642(
+    private static object FindUnderlineParameterSource2(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -583,7 +583,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_6ED81C18606C8926(SetFindFormattingOptionsViewModel source)
+    ) GetFindUnderline3(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -598,7 +598,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         return default;
     }
 
-    private static void Apply_21579CC2EF35CCB0(
+    private static void SetFindUnderline3(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -614,14 +614,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_9640BCFCEF975C86(
+    private static object FindUnderlineViewModelSource3(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_024164587CFEDC62(
+    private static object FindUnderlineParameterSource3(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -631,7 +631,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_762BA837ADAD056B(SetFindFormattingOptionsViewModel source)
+    ) GetFindUnderline4(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -646,7 +646,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         return default;
     }
 
-    private static void Apply_0B99C1C370729B54(
+    private static void SetFindUnderline4(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -662,14 +662,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_64E75EF22E63FE79(
+    private static object FindUnderlineViewModelSource4(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_88AE87FA9F69CD3C(
+    private static object FindUnderlineParameterSource4(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -682,7 +682,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_B56637C94211C6ED(SetFindFormattingOptionsViewModel source)
+    ) GetFindBold1(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -700,7 +700,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     /// <summary>
     /// Writes FindBold to the current entry. Skipped when the view model or entry is null.
     /// </summary>
-    private static void Apply_B09C82530DC3A79F(
+    private static void SetFindBold1(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -716,14 +716,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_7C8C1F28CE98F129(
+    private static object FindBoldViewModelSource1(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_13FC3B2685EE85B8(
+    private static object FindBoldParameterSource1(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -736,7 +736,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_E7E1FA7BF41BFBB5(SetFindFormattingOptionsViewModel source)
+    ) GetFindBold2(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -751,7 +751,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         return default;
     }
 
-    private static void Apply_8741BDA413864D95(
+    private static void SetFindBold2(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -767,14 +767,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_8B51F07EB268B264(
+    private static object FindBoldViewModelSource2(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_99AD04FD1D445BA3(
+    private static object FindBoldParameterSource2(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -787,7 +787,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_509B29CECB6312E0(SetFindFormattingOptionsViewModel source)
+    ) GetFindBold3(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -802,7 +802,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         return default;
     }
 
-    private static void Apply_7735646D7ED4AD90(
+    private static void SetFindBold3(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -818,14 +818,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_09A4070EBDE4B432(
+    private static object FindBoldViewModelSource3(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_ADE6120DC478144F(
+    private static object FindBoldParameterSource3(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -838,7 +838,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_3EC4833C72C867A3(SetFindFormattingOptionsViewModel source)
+    ) GetFindStrikeThru2(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -853,7 +853,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         return default;
     }
 
-    private static void Apply_F63C509D932C59FC(
+    private static void SetFindStrikeThru2(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -869,14 +869,14 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_5B14A728B939652B(
+    private static object FindStrikeThruViewModelSource2(
         SetFindFormattingOptionsViewModel source
     )
     {
         return source;
     }
 
-    private static object Resolve_64CF4B2BA72E8F33(
+    private static object FindStrikeThruParameterSource2(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -886,7 +886,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_A1E79B0D816CF453(SetFindFormattingOptionsViewModel source)
+    ) GetFindStrikeThru3(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -901,7 +901,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         return default;
     }
 
-    private static void Apply_E0E502078F4B50CA(
+    private static void SetFindStrikeThru3(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -917,7 +917,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         }
     }
 
-    private static object Resolve_4C1E9A2B7D3F6058(
+    private static object FindStrikeThruViewModelSource3(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -928,7 +928,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     /// Dereferences source without a null check, like the other single-object resolvers that return
     /// ParameterToEdit.
     /// </summary>
-    private static object Resolve_B7A03D5E91C2F486(
+    private static object FindStrikeThruParameterSource3(
         SetFindFormattingOptionsViewModel source
     )
     {
@@ -938,7 +938,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     private static (
         global::OOFindReplace.Desktop.Enums.FormattingTriState Value,
         bool Resolved
-    ) Resolve_2E8D6F41A0B93C75(SetFindFormattingOptionsViewModel source)
+    ) GetFindStrikeThru4(SetFindFormattingOptionsViewModel source)
     {
         object stage0 = source;
         if (source != null)
@@ -953,7 +953,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
         return default;
     }
 
-    private static void Apply_9F5C03B8E6D1A247(
+    private static void SetFindStrikeThru4(
         SetFindFormattingOptionsViewModel target,
         global::OOFindReplace.Desktop.Enums.FormattingTriState value
     )
@@ -972,7 +972,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
     /// <summary>
     /// Returns the view model unchanged. Null passes through as null.
     /// </summary>
-    private static object Resolve_13FA0EE49C0C9148(
+    private static object FindStrikeThruViewModelSource4(
         SetFindFormattingOptionsViewModel source
     )
     {
