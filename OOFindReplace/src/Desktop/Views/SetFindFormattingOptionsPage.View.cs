@@ -75,7 +75,7 @@ public partial class SetFindFormattingOptionsPage : ContentPage
 		SetValue(VisualElement.BackgroundColorProperty, Colors.Black);
 		Resources = resourceDictionary;
 		Grid grid = new Grid();
-		Label label = new Label();
+		Label titleLabel = new Label();
 		Button helpButton = new Button();
 		Button closeButton = new Button();
 		Label instructionsLabel = new Label();
@@ -83,8 +83,8 @@ public partial class SetFindFormattingOptionsPage : ContentPage
 		Label textToFindLabel = new Label();
 		Grid findTextGrid = new Grid();
 		Entry findTextEntry = new Entry();
-		BoxView formattingIndicatorTop = new BoxView();
-		BoxView formattingIndicatorBottom = new BoxView();
+		BoxView underlineLine = new BoxView();
+		BoxView strikeThruLine = new BoxView();
 		ScrollView contentScrollView = new ScrollView();
 		Grid optionsGrid = new Grid();
 		Label italicsLabel = new Label();
@@ -164,16 +164,16 @@ public partial class SetFindFormattingOptionsPage : ContentPage
 		grid.Padding = new Microsoft.Maui.Thickness(10d);
 		grid.RowSpacing = 5d;
 		grid.ColumnSpacing = 10d;
-		//label
-		Grid.SetRow(label, 0);
-		Grid.SetColumn(label, 0);
-		Grid.SetColumnSpan(label, 2);
-		label.Text = "Set Find Text Formatting";
-		label.FontSize = 24;
-		label.TextColor = Colors.White;
-		label.HorizontalOptions = LayoutOptions.Center;
-		label.Margin = new Microsoft.Maui.Thickness(0d, 0d, 0d, 10d);
-		grid.Children.Add(label);
+		//titleLabel
+		Grid.SetRow(titleLabel, 0);
+		Grid.SetColumn(titleLabel, 0);
+		Grid.SetColumnSpan(titleLabel, 2);
+		titleLabel.Text = "Set Find Text Formatting";
+		titleLabel.FontSize = 24;
+		titleLabel.TextColor = Colors.White;
+		titleLabel.HorizontalOptions = LayoutOptions.Center;
+		titleLabel.Margin = new Microsoft.Maui.Thickness(0d, 0d, 0d, 10d);
+		grid.Children.Add(titleLabel);
 		//helpButton
 		Grid.SetRow(helpButton, 0);
 		Grid.SetColumn(helpButton, 1);
@@ -228,21 +228,21 @@ public partial class SetFindFormattingOptionsPage : ContentPage
 		findTextEntry.VerticalOptions = LayoutOptions.Center;
 		findTextEntry.SetBinding(Entry.FontAttributesProperty, new Binding("ParameterToEdit.CalculatedFontAttributes"));
 		findTextGrid.Children.Add(findTextEntry);
-		//formattingIndicatorTop
-		formattingIndicatorTop.HeightRequest = 2d;
-		formattingIndicatorTop.BackgroundColor = Colors.Green;
-		formattingIndicatorTop.HorizontalOptions = LayoutOptions.Fill;
-		formattingIndicatorTop.VerticalOptions = LayoutOptions.End;
-		formattingIndicatorTop.SetBinding(VisualElement.IsVisibleProperty, new Binding("ParameterToEdit.FindUnderline", converter: isStateVisibleConverter));
-		findTextGrid.Children.Add(formattingIndicatorTop);
-		//formattingIndicatorBottom
-		formattingIndicatorBottom.HeightRequest = 1d;
-		formattingIndicatorBottom.BackgroundColor = Colors.Red;
-		formattingIndicatorBottom.HorizontalOptions = LayoutOptions.Fill;
-		formattingIndicatorBottom.VerticalOptions = LayoutOptions.Center;
-		formattingIndicatorBottom.Margin = new Microsoft.Maui.Thickness(0d);
-		formattingIndicatorBottom.SetBinding(VisualElement.IsVisibleProperty, new Binding("ParameterToEdit.FindStrikeThru", converter: isStateVisibleConverter));
-		findTextGrid.Children.Add(formattingIndicatorBottom);
+		//underlineLine
+		underlineLine.HeightRequest = 2d;
+		underlineLine.BackgroundColor = Colors.Green;
+		underlineLine.HorizontalOptions = LayoutOptions.Fill;
+		underlineLine.VerticalOptions = LayoutOptions.End;
+		underlineLine.SetBinding(VisualElement.IsVisibleProperty, new Binding("ParameterToEdit.FindUnderline", converter: isStateVisibleConverter));
+		findTextGrid.Children.Add(underlineLine);
+		//strikeThruLine
+		strikeThruLine.HeightRequest = 1d;
+		strikeThruLine.BackgroundColor = Colors.Red;
+		strikeThruLine.HorizontalOptions = LayoutOptions.Fill;
+		strikeThruLine.VerticalOptions = LayoutOptions.Center;
+		strikeThruLine.Margin = new Microsoft.Maui.Thickness(0d);
+		strikeThruLine.SetBinding(VisualElement.IsVisibleProperty, new Binding("ParameterToEdit.FindStrikeThru", converter: isStateVisibleConverter));
+		findTextGrid.Children.Add(strikeThruLine);
 		grid.Children.Add(findTextGrid);
 		//contentScrollView
 		Grid.SetRow(contentScrollView, 3);
