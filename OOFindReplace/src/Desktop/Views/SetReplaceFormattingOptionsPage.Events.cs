@@ -11,7 +11,6 @@ public partial class SetReplaceFormattingOptionsPage : ContentPage
 {
     /// <summary>
     /// Handles the strikethrough checkbox checked event.
-    /// :ref:`req-replace-formatting-strikethrough-checkbox`.
     /// </summary>
     /// <param name="sender">The event sender.</param>
     /// <param name="e">The event arguments.</param>
