@@ -122,13 +122,13 @@ namespace OOFindReplace.Desktop.Services;
                         };
                         
                         // Draw white semi-transparent background
-                        var whiteBrush = Color.FromArgb(128, 255, 255, 255); // 50% opacity white
-                        var blackTextBrush = Color.Black;
+                        var veilColor = Color.FromArgb(128, 255, 255, 255); // 50% opacity white
+                        var textColor = Color.Black;
                         
                         // Draw white background rectangle for the entire image
                         var backgroundRect = new Rectangle(0, 0, width, height);
                         
-                        using (var backgroundBrush = new SolidBrush(whiteBrush))
+                        using (var backgroundBrush = new SolidBrush(veilColor))
                         {
                             // Veils the whole image at alpha 128 of 255, so the black text stays
                             // readable over any content.
@@ -136,7 +136,7 @@ namespace OOFindReplace.Desktop.Services;
                         }
                         
                         // Draw black text on white background using the same rectangle
-                        using (var textBrush = new SolidBrush(blackTextBrush))
+                        using (var textBrush = new SolidBrush(textColor))
                         {
                             // Centring in the full image rectangle places the text in the middle
                             // both horizontally and vertically.
