@@ -56,9 +56,7 @@ namespace OOFindReplace.Desktop.Services;
                 
                 // All other formats are drawn on in place. The using on the bitmap disposes it
                 // after encoding.
-                var result = AddWatermarkToBitmap(originalBitmap, fileName, originalPropertyItems);
-                
-                return result;
+                return AddWatermarkToBitmap(originalBitmap, fileName, originalPropertyItems);
             }
             catch (Exception)
             {
