@@ -395,7 +395,7 @@ public partial class MainViewModel : ObservableObject
             _messagingService.AddError("Convert To PDF: soffice was not found; set its path in Settings.", Source);
 
         await _loggingService.LogStartProcessingAsync();
-        await _loggingService.LogParametersAsync(rows.Select(p => (object)$"\"{p.TextToFind}\" -> \"{p.TextToReplace}\""
+        await _loggingService.LogParametersAsync(rows.Select(p => $"\"{p.TextToFind}\" -> \"{p.TextToReplace}\""
             + (p.IsFindRegexMode ? " (regex)" : "") + (p.FileName ? " (file name)" : "")));
         BackupInputs(files);
 
