@@ -122,12 +122,12 @@ public static class MauiProgram
             {
                 windowsLifecycleBuilder.OnWindowCreated(window =>
                 {
-                    var mauiWindow = window as Microsoft.UI.Xaml.Window;
+                    var nativeWindow = window as Microsoft.UI.Xaml.Window;
                     // Only a WinUI window has a native handle to size, so any other window type is
                     // left as created.
-                    if (mauiWindow == null) return;
+                    if (nativeWindow == null) return;
 
-                    var windowHandle = WindowNative.GetWindowHandle(mauiWindow);
+                    var windowHandle = WindowNative.GetWindowHandle(nativeWindow);
                     var windowId = Win32Interop.GetWindowIdFromWindow(windowHandle);
                     var appWindow = AppWindow.GetFromWindowId(windowId);
 
