@@ -119,9 +119,8 @@ public partial class App : Application
                 await ShowFatalError("Could not start the application. Please reinstall or contact support.");
             }
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            _ = ex; // Suppress unused warning - exception is for debugging only
             await ShowFatalError("An error occurred while initializing the application. Please try again.");
         }
     }

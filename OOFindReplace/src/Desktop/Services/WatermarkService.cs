@@ -67,121 +67,114 @@ namespace OOFindReplace.Desktop.Services;
         
         private byte[] AddWatermarkToBitmap(Bitmap bitmap, string fileName, PropertyItem[]? originalProperties = null)
         {
-            try
+            var width = bitmap.Width;
+            var height = bitmap.Height;
+            
+            using (var graphics = Graphics.FromImage(bitmap))
             {
-                var width = bitmap.Width;
-                var height = bitmap.Height;
+                graphics.SmoothingMode = SmoothingMode.AntiAlias;
+                graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
                 
-                using (var graphics = Graphics.FromImage(bitmap))
+                var fontSize = 120;
+                int minSize = 6;
+                int maxSize = 500;
+                // Starts at the minimum, so even a very narrow image gets a 6pt font, which
+                // may be wider than the image.
+                int bestSize = minSize;
+                string watermarkText = "Trial Version";
+                
+                // Binary search for the largest font size that fits
+                while (minSize <= maxSize)
                 {
-                    graphics.SmoothingMode = SmoothingMode.AntiAlias;
-                    graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
-                    
-                    var fontSize = 120;
-                    int minSize = 6;
-                    int maxSize = 500;
-                    // Starts at the minimum, so even a very narrow image gets a 6pt font, which
-                    // may be wider than the image.
-                    int bestSize = minSize;
-                    string watermarkText = "Trial Version";
-                    
-                    // Binary search for the largest font size that fits
-                    while (minSize <= maxSize)
+                    // A binary search over 6..500 needs about nine measurements instead of up
+                    // to 495.
+                    int midSize = (minSize + maxSize) / 2;
+                    using (var testFont = new Font("Arial", midSize, FontStyle.Bold))
                     {
-                        // A binary search over 6..500 needs about nine measurements instead of up
-                        // to 495.
-                        int midSize = (minSize + maxSize) / 2;
-                        using (var testFont = new Font("Arial", midSize, FontStyle.Bold))
+                        var testSize = graphics.MeasureString(watermarkText, testFont);
+                        
+                        // Keeps a 5% side margin. On a 1000px-wide image, the text may measure
+                        // up to 950px.
+                        if (testSize.Width <= width * 0.95)
                         {
-                            var testSize = graphics.MeasureString(watermarkText, testFont);
-                            
-                            // Keeps a 5% side margin. On a 1000px-wide image, the text may measure
-                            // up to 950px.
-                            if (testSize.Width <= width * 0.95)
-                            {
-                                bestSize = midSize;
-                                minSize = midSize + 1;
-                            }
-                            else
-                            {
-                                maxSize = midSize - 1;
-                            }
+                            bestSize = midSize;
+                            minSize = midSize + 1;
                         }
-                    }
-                    
-                    fontSize = bestSize;
-                    
-                    using (var font = new Font("Arial", fontSize, FontStyle.Bold))
-                    {   
-                        var format = new StringFormat
+                        else
                         {
-                            Alignment = StringAlignment.Center,
-                            LineAlignment = StringAlignment.Center
-                        };
-                        
-                        // Draw white semi-transparent background
-                        var veilColor = Color.FromArgb(128, 255, 255, 255); // 50% opacity white
-                        var textColor = Color.Black;
-                        
-                        // Draw white background rectangle for the entire image
-                        var backgroundRect = new Rectangle(0, 0, width, height);
-                        
-                        using (var backgroundBrush = new SolidBrush(veilColor))
-                        {
-                            // Veils the whole image at alpha 128 of 255, so the black text stays
-                            // readable over any content.
-                            graphics.FillRectangle(backgroundBrush, backgroundRect);
-                        }
-                        
-                        // Draw black text on white background using the same rectangle
-                        using (var textBrush = new SolidBrush(textColor))
-                        {
-                            // Centring in the full image rectangle places the text in the middle
-                            // both horizontally and vertically.
-                            graphics.DrawString(watermarkText, font, textBrush, backgroundRect, format);
+                            maxSize = midSize - 1;
                         }
                     }
                 }
+                
+                fontSize = bestSize;
+                
+                using (var font = new Font("Arial", fontSize, FontStyle.Bold))
+                {   
+                    var format = new StringFormat
+                    {
+                        Alignment = StringAlignment.Center,
+                        LineAlignment = StringAlignment.Center
+                    };
+                    
+                    // Draw white semi-transparent background
+                    var veilColor = Color.FromArgb(128, 255, 255, 255); // 50% opacity white
+                    var textColor = Color.Black;
+                    
+                    // Draw white background rectangle for the entire image
+                    var backgroundRect = new Rectangle(0, 0, width, height);
+                    
+                    using (var backgroundBrush = new SolidBrush(veilColor))
+                    {
+                        // Veils the whole image at alpha 128 of 255, so the black text stays
+                        // readable over any content.
+                        graphics.FillRectangle(backgroundBrush, backgroundRect);
+                    }
+                    
+                    // Draw black text on white background using the same rectangle
+                    using (var textBrush = new SolidBrush(textColor))
+                    {
+                        // Centring in the full image rectangle places the text in the middle
+                        // both horizontally and vertically.
+                        graphics.DrawString(watermarkText, font, textBrush, backgroundRect, format);
+                    }
+                }
+            }
 
-                using var memoryStream = new MemoryStream();
-                
-                // A null or unrecognised extension falls back to PNG, so the bytes can differ in
-                // format from the file name.
-                var extension = Path.GetExtension(fileName)?.ToLowerInvariant();
-                var imageFormat = extension switch
+            using var memoryStream = new MemoryStream();
+            
+            // A null or unrecognised extension falls back to PNG, so the bytes can differ in
+            // format from the file name.
+            var extension = Path.GetExtension(fileName)?.ToLowerInvariant();
+            var imageFormat = extension switch
+            {
+                ".jpg" or ".jpeg" => ImageFormat.Jpeg,
+                ".png" => ImageFormat.Png,
+                ".gif" => ImageFormat.Gif,
+                ".bmp" => ImageFormat.Bmp,
+                _ => ImageFormat.Png
+            };
+            
+            // Apply original EXIF properties to preserve orientation and other metadata
+            if (originalProperties != null && originalProperties.Length > 0)
+            {
+                // Copies the captured metadata, such as orientation, onto the drawn bitmap.
+                // Each item that fails is skipped, so one bad tag does not lose the image.
+                foreach (var property in originalProperties)
                 {
-                    ".jpg" or ".jpeg" => ImageFormat.Jpeg,
-                    ".png" => ImageFormat.Png,
-                    ".gif" => ImageFormat.Gif,
-                    ".bmp" => ImageFormat.Bmp,
-                    _ => ImageFormat.Png
-                };
-                
-                // Apply original EXIF properties to preserve orientation and other metadata
-                if (originalProperties != null && originalProperties.Length > 0)
-                {
-                    // Copies the captured metadata, such as orientation, onto the drawn bitmap.
-                    // Each item that fails is skipped, so one bad tag does not lose the image.
-                    foreach (var property in originalProperties)
+                    try
                     {
-                        try
-                        {
-                            bitmap.SetPropertyItem(property);
-                        }
-                        catch (Exception)
-                        {
-                            // Skip properties that can't be set (no logging)
-                        }
+                        bitmap.SetPropertyItem(property);
+                    }
+                    catch (Exception)
+                    {
+                        // Skip properties that can't be set (no logging)
                     }
                 }
-                
-                bitmap.Save(memoryStream, imageFormat);
-                
-                return memoryStream.ToArray();
             }
-            catch (Exception)
-            {
-                throw;
-            }
+            
+            bitmap.Save(memoryStream, imageFormat);
+            
+            return memoryStream.ToArray();
         }
     }
