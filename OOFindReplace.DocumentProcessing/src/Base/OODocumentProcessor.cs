@@ -901,8 +901,8 @@ public abstract class OODocumentProcessor : IDocumentProcessor, IDisposable
                     
                     if (File.Exists(finalPath))
                     {
-                        int deleteRetries = 3;
-                        while (deleteRetries > 0)
+                        int accessRetries = 3;
+                        while (accessRetries > 0)
                         {
                             try
                             {
@@ -911,13 +911,13 @@ public abstract class OODocumentProcessor : IDocumentProcessor, IDisposable
                                 using (new FileStream(finalPath, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
                                 break;
                             }
-                            catch (IOException) when (deleteRetries > 1)
+                            catch (IOException) when (accessRetries > 1)
                             {
-                                deleteRetries--;
-                                await Task.Delay(100 * (4 - deleteRetries));
+                                accessRetries--;
+                                await Task.Delay(100 * (4 - accessRetries));
                             }
                         }
-                        if (deleteRetries == 0)
+                        if (accessRetries == 0)
                         {
                             throw new IOException($"Cannot replace existing file: {finalPath}. It may be open in another application.");
                         }

@@ -917,8 +917,8 @@ namespace OOFindReplace.DocumentProcessing.Base
 
                         if (File.Exists(finalPath))
                         {
-                            int deleteRetries = 3;
-                            while (deleteRetries > 0)
+                            int accessRetries = 3;
+                            while (accessRetries > 0)
                             {
                                 try
                                 {
@@ -927,13 +927,13 @@ namespace OOFindReplace.DocumentProcessing.Base
                                     using (new FileStream(finalPath, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
                                     break;
                                 }
-                                catch (IOException) when (deleteRetries > 1)
+                                catch (IOException) when (accessRetries > 1)
                                 {
-                                    deleteRetries--;
-                                    await Task.Delay(100 * (4 - deleteRetries));
+                                    accessRetries--;
+                                    await Task.Delay(100 * (4 - accessRetries));
                                 }
                             }
-                            if (deleteRetries == 0)
+                            if (accessRetries == 0)
                             {
                                 throw new IOException($"Cannot replace existing file: {finalPath}. It may be open in another application.");
                             }
